@@ -96,6 +96,7 @@ namespace MasterApp
             LANGUAGE_EN,
             LANGUAGE_ES
         }
+        public static class AvailableLanguages { public const int de = (int)LanguageType.LANGUAGE_DE, en = (int)LanguageType.LANGUAGE_EN, es = (int)LanguageType.LANGUAGE_ES; }
 
         public enum SurveyType
         {

@@ -8,6 +8,7 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 using MasterApp.Resources;
 using SkiaSharp;
+using DLToolkit.Forms.Controls;
 
 namespace MasterApp
 {

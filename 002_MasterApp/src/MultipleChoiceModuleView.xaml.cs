@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -44,100 +46,217 @@ public partial class MultipleChoiceModuleView : ContentView
         }
         public async void ReloadData()
         {
-            var ps = this;
-            var rm = fh.loadResultFromFile(model.sid);
-            var rem = fh.getResultModelWithMID(model.id, rm.result);
-            string alreadySelected = "";
-            if (rem != null && rem.value_text != null)
+            try
             {
-                alreadySelected = rem.value_text;
+				// A missing result file gives an empty ResultModel, so every option starts
+				// deselected.
+				ResultModel rm = fh.loadResultFromFile(model.sid);
+				if (rm == null) {
+					rm = new ResultModel ();
+				}
+				ResultElementModel rem = fh.getResultModelWithMID (model.id, rm.result);
+
+				string[] valuesSet = null;
+				if (rem != null && rem.value_text != null) {
+					valuesSet = rem.value_text.Split('|');
+				}
+
+				int i = 0;
+				foreach (ElementsModel e in model.elements) {
+					i++;
+				}
+				// One [element id, selected flag] pair per option, in the same order as
+				// model.elements; the tap handler indexes this array by position.
+				int[][] intValuesMC = new int[i][];
+
+				int g = 0;
+				foreach(ElementsModel em in model.elements) {
+					try {
+						bool contains = false;
+						// Stored answers are matched on the raw option text, but labels show the
+						// text with '|' replaced by ':', so an option containing '|' is never
+						// shown as preselected.
+						if (valuesSet != null && Array.IndexOf (valuesSet, em.text) > -1) {
+							contains = true;
+						}
+
+						Label l = new Label ();
+						// '|' separates the stored answers, so it is replaced here; taps later
+						// compare against this changed text.
+						string value = em.text.Replace('|',':');
+						l.Text = value;
+	                    l.HorizontalOptions = LayoutOptions.FillAndExpand;
+						l.TextColor = Color.White;
+						l.HeightRequest = 50.0;
+						l.VerticalTextAlignment = TextAlignment.Center;
+						l.Margin = new Thickness(0);
+
+						StackLayout nsl = new StackLayout ();
+						nsl.Padding = new Thickness (2);
+						nsl.Children.Add(l);
+						nsl.BackgroundColor = Constants.colorDeselected;
+
+						if(contains) {
+							nsl.BackgroundColor = Constants.colorSelected;
+							intValuesMC [g] = new int[]{ em.id,1};
+						} else {
+							nsl.BackgroundColor = Constants.colorDeselected;
+							intValuesMC [g] = new int[]{ em.id,0};						
+						}
+
+						TapGestureRecognizer tgr = new TapGestureRecognizer ();
+						// The file is reloaded on every tap, so the toggle works against the saved
+						// state rather than the state captured when the view was built.
+						tgr.Tapped += (object s, EventArgs e) => {
+							StackLayout nnsl = (StackLayout) s;
+							if(nnsl.BackgroundColor == Constants.colorSelected) {
+								nnsl.BackgroundColor = Constants.colorDeselected;
+							} else {
+								nnsl.BackgroundColor = Constants.colorSelected;
+							}
+
+							// The enumerator ends on the last child, which is the single option
+							// label added below.
+							IEnumerator enumerator = ((IEnumerable<View>)nnsl.Children).GetEnumerator();
+							Label ll = new Label();
+							while (enumerator.MoveNext())
+							{
+								ll = (Label)enumerator.Current;                                                
+							}
+
+							bool isNew = false;
+
+							rm = fh.loadResultFromFile(model.sid);
+							rem = fh.getResultModelWithMID (model.id, rm.result);
+							if (rem == null) {
+								isNew = true;
+								rem = new ResultElementModel ();
+							}
+
+							valuesSet = null;
+							string[] valuesSetEid = null;
+							if (rem != null && rem.value != null) {
+								valuesSetEid = rem.value.Split('|');
+							}
+							if (rem != null && rem.value_text != null) {
+								valuesSet = rem.value_text.Split('|');
+							}
+
+							bool setIsChanged = false;
+							if (valuesSet != null && valuesSetEid != null) {
+								if (Array.IndexOf (valuesSet, ll.Text) > -1) {
+									//Remove element
+									string[] newValuesSet = new string[valuesSet.Length - 1];
+									string[] newValuesSetEid = new string[valuesSet.Length - 1];
+									int j = 0; //position new array
+									int k = 0; //position old array
+									foreach (string s1 in valuesSet) {
+										if (s1 != ll.Text) {
+											newValuesSet [j] = s1;
+											// value can hold fewer entries than value_text; a
+											// missing id is written as "0". Example: texts "A|B|C"
+											// with ids "4|5", removing "A" gives texts "B|C" and
+											// ids "5|0".
+											newValuesSetEid[j] = k < valuesSetEid.Length ? valuesSetEid [k] : "0";
+											j++;
+										}
+										k++;
+									}
+									valuesSet = newValuesSet;
+									valuesSetEid = newValuesSetEid;
+									setIsChanged = false;
+								} else {
+									//Add element
+									string[] newValuesSet = new string[valuesSet.Length + 1];
+									string[] newValuesSetEid = new string[valuesSet.Length + 1];
+									int j = 0;
+									foreach (string s1 in valuesSet) {
+										newValuesSet [j] = s1;
+										// Assumes value has at least as many entries as
+										// value_text, or this throws inside the tap handler.
+										newValuesSetEid [j] = valuesSetEid [j];
+										j++;
+									}
+									newValuesSet [j] = ll.Text;
+									valuesSet = newValuesSet;
+
+									int foundId = -1;
+									foreach (ElementsModel em1 in model.elements) {
+										if (em1.text.Replace('|', ':') == ll.Text) {
+											foundId = em1.id;
+										}
+									}
+									newValuesSetEid [j] = foundId.ToString();
+
+									valuesSetEid = newValuesSetEid;
+
+									setIsChanged = true;
+								}
+							} else {
+								// The first chosen answer is stored with id "0", not its element
+								// id.
+								valuesSet = new string[] {ll.Text};
+								valuesSetEid = new string[] {"0"};
+							}
+
+							rem.value_text = String.Join ("|", valuesSet);
+							rem.value = String.Join ("|", valuesSetEid);
+							rem.mid = model.id;
+
+							//Select right position
+							IEnumerator enumerator3 = model.elements.GetEnumerator();
+							// If no option text matches, g3 ends equal to the element count and
+							// the next line throws.
+							int g3 = 0;
+							while (enumerator3.MoveNext())
+							{
+								if (((ElementsModel)enumerator3.Current).text.Replace('|',':') == ll.Text) {
+									break;
+								}
+								g3++;
+							}
+							// Only the tapped option's flag changes; the other flags keep the
+							// state from when the view was built.
+							intValuesMC [g3][1] = 0;
+							if (setIsChanged || isNew) {
+								intValuesMC [g3] [1] = 1;
+							}
+							rem.valuesMC = intValuesMC;
+
+							if (isNew) {
+								rm.result.Add (rem);
+							}
+
+							fh.saveResultToFile (rm, model.sid);
+
+							int completedCount = 0;
+							foreach (int[] intValueMC in intValuesMC) {
+								completedCount += intValueMC [1];
+							}
+
+							// Pages are re-checked only while at most one option is flagged, which
+							// covers the moves from zero to one and from one to zero.
+							if(completedCount < 2) {
+								MessagingCenter.Send<object, string> (this, "CheckPagesCompleted", "");
+							}
+						};
+						nsl.GestureRecognizers.Add (tgr);
+
+						elementsList.Children.Add (nsl);
+
+						//Add line
+						elementsList.Children.Add (new HRTable (1, Color.White));
+					} catch(Exception e) {
+						System.Diagnostics.Debug.WriteLine (e.Message);
+					}
+					g++;
+                }
             }
-            foreach (var e in model.elements)
+            catch (Exception e)
             {
-                try
-                {
-                    bool isSelected = false;
-                    var Label = new Label() { Text = e.text, HorizontalOptions = LayoutOptions.FillAndExpand, TextColor = Color.White, HeightRequest = 50, VerticalTextAlignment = TextAlignment.Center, Margin = new Thickness() };
-                    var stack = new StackLayout() { Padding = new Thickness(2)};
-                    if (isSelected)
-                    {
-                        stack.BackgroundColor = Constants.colorSelected;
-                    }
-                    else
-                    {
-                        stack.BackgroundColor = Constants.colorDeselected;
-                    }
-                    stack.Children.Add(Label);
-                    var stackTGR = new TapGestureRecognizer();
-                    stackTGR.Tapped += (s, arg) => {
-                        // The background colour is the only record of whether this row is
-                        // selected. It is read before it is flipped so the stored answer can
-                        // follow the state from before the tap.
-                        var selected = ((StackLayout)s).BackgroundColor == Constants.colorSelected ? true : false;
-                        var childs = ((StackLayout)s).Children;
-                        if (selected)
-                        {
-                           ((StackLayout)s).BackgroundColor = Constants.colorDeselected;
-                        }
-                        else
-                        {
-                           ((StackLayout)s).BackgroundColor = Constants.colorSelected;
-                        }
-                        Label lbl = new Label();
-                        // The row holds only the answer Label. The cast in foreach relies on that,
-                        // and the last child ends up as the tapped text.
-                        foreach (Label l in childs)
-                        {
-                            lbl = l;
-                        }
-                        var isNew = false;
-                        // The result is reloaded on every tap so that changes saved since the view
-                        // was built are not overwritten by a stale copy.
-                        rm = ps.fh.loadResultFromFile(ps.model.sid);
-                        rem = ps.fh.getResultModelWithMID(ps.model.id, rm.result);
-                        if (rem == null)
-                        {
-                            isNew = true;
-                            rem = new ResultElementModel();
-                        }
-                        rem.value_text = lbl.Text;
-                        // Answers are matched by text. If two elements share a text, the later id
-                        // wins. If none match, value keeps its previous content.
-                        foreach (ElementsModel el in ps.model.elements)
-                        {
-                            if (el.text == lbl.Text)
-                            {
-                                rem.value = el.id.ToString() != null ? el.id.ToString() : "";
-                            }
-                        }
-                        // Tapping a row that was already selected clears both fields. The entry
-                        // stays in the result with empty strings.
-                        if (selected)
-                        {
-                           rem.value_text = "";
-                           rem.value = "";
-                        }
-                        rem.mid = ps.model.id;
-                        // An existing entry lives inside rm and was changed in place. Only a new
-                        // entry has to be added before saving.
-                        if (isNew)
-                        {
-                            rm.result.Add(rem);
-                        }
-                        ps.fh.saveResultToFile(rm,ps.model.sid);
-                        // Listeners re-check completion after every change, including a clear.
-                        MessagingCenter.Send<Object,string>(ps,"CheckPagesCompleted", "");
-                    };
-                    stack.GestureRecognizers.Add(stackTGR);
-                    elementsList.Children.Add(stack);
-                    // A divider follows each answer, so elementsList holds rows and dividers
-                    // alternately.
-                    elementsList.Children.Add(new HRTable(1, Color.White, 0));
-                }
-                catch (Exception ex)
-                {
-                }
+
             }
+
         }
         public ObservableCollection<ElementsModel> Items { get; set; }
         public bool isCompleted()
@@ -147,9 +266,9 @@ public partial class MultipleChoiceModuleView : ContentView
 
             if (rem != null)
             {
-                // Value may list several ids separated by commas. For example, "3,7" counts 2 and
+                // Value may list several ids separated by '|'. For example, "3|7" counts 2 and
                 // "" counts 0, because its single empty piece does not parse.
-                var answerNos = rem.value.Split(',');
+                var answerNos = rem.value.Split('|');
                 var countSel = 0;
                 foreach(var no in answerNos)
                 {
@@ -164,7 +283,7 @@ public partial class MultipleChoiceModuleView : ContentView
                 }
                 // A selectMin or selectMax of -1 turns that bound off. Zero selections pass only
                 // when selectAtLeastMinimum is 0. For example, with selectMin 1, selectMax -1 and
-                // value "3,7", the answer is complete.
+                // value "3|7", the answer is complete.
                 if((countSel >= model.selectMin || model.selectMin == -1) && (countSel <= model.selectMax || model.selectMax == -1) && (countSel != 0 || model.selectAtLeastMinimum == 0))
                 {
                     return true;

@@ -7,6 +7,7 @@ using Plugin.Settings;
 
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 using Xamvvm;
 using MasterApp.Resources;

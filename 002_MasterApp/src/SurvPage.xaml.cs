@@ -8,6 +8,8 @@ using System.Runtime.CompilerServices;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Xaml;
+using NavigationPage = Xamarin.Forms.NavigationPage;
+using Application = Xamarin.Forms.Application;
 
 namespace MasterApp
 {

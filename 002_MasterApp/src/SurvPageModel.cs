@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using MasterApp.@static;
 using MasterApp.Resources;
-using MasterApp.@static.Helpers;
 using MasterApp.@static.Models;
 using MasterApp.Pages.Views;
 using Newtonsoft.Json;

@@ -1,6 +1,4 @@
-using MasterApp.Data;
 using MasterApp.Helpers;
-using MasterApp.Views;
 using Xamarin.Forms.Xaml;
 
 namespace MasterApp

@@ -3,9 +3,6 @@ using Xamarin.Essentials;
 using System.IO.Compression;
 
 using FFImageLoading;
-using FFImageLoading.Work;
-using MasterApp.Classes;
-using classes;
 using Xamarin.Forms;
 using Plugin.Media;
 using Xamvvm;

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using ZXing;
 using ZXing.QrCode;
 using SkiaSharp;
-using SkiaSharp.Views.Forms;
 
 namespace MasterApp
 {

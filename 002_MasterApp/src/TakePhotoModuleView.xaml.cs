@@ -1,6 +1,5 @@
 using DLToolkit.Forms.Controls;
 using FFImageLoading.Forms;
-using MasterApp.Resx;
 using MR.Gestures;
 using Newtonsoft.Json;
 using PCLStorage;
@@ -13,6 +12,8 @@ using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamvvm;
+using StackLayout = Xamarin.Forms.StackLayout;
+using Label = Xamarin.Forms.Label;
 using static MasterApp.Pages.ViewModels.CameraPage;
 
 namespace MasterApp

@@ -10,7 +10,7 @@ namespace MasterApp.Helpers
     [ContentProperty("Text")]
     public class TranslateExtension : IMarkupExtension
     {
-        const string ResourceId = "MasterApp.Resources.Resources";
+        const string ResourceId = "MasterApp.Resources.AppResource";
 
         /// <summary>
         /// Lazy defers building the ResourceManager until the first lookup and shares it across all

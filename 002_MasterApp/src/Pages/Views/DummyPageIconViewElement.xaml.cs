@@ -1,4 +1,3 @@
-using MasterApp.Commons;
 using MasterApp.Helpers;
 using System;
 using Xamarin.Forms;

@@ -1,12 +1,8 @@
 using System;
 using DLToolkit.Forms.Controls;
 using FFImageLoading.Forms;
-using FFImageLoading.Transformations;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XamvvmBase;
-using MasterApp.Models;
-using MasterApp.Utils;
 
 namespace MasterApp.Pages.Views
 {
@@ -62,10 +58,10 @@ namespace MasterApp.Pages.Views
             {
                 // This one meta_name opens the survey screen instead of a web page.
                 if(navItem.meta_name=="nachweis_1")
-                    (SettingsLocal.Default.NavigationControl as ContentNavigationView)
+                    (SettingsLocal.Default.NavigationControl as NavigationControl)
                     .TapCommandExecute("survey_2");
                 else                
-                    (SettingsLocal.Default.NavigationControl as ContentNavigationView)
+                    (SettingsLocal.Default.NavigationControl as NavigationControl)
                    .TapCommandExecute("webview", navItem.url, navItem.title, null,0,navItem.show_header_footer,navItem.open_new_window);
             }
 

@@ -1,4 +1,3 @@
-using MasterApp.Commons;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

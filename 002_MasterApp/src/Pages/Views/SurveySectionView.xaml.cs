@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using MasterApp.@static.XLabs;
 using MasterApp.@static.Models;
-using Xamarin.Forms.Extended;
 
 namespace MasterApp.Pages.Views
 {

@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Xamvvm;
+
+namespace MasterApp.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ImprintPage : ContentPage, IBasePage<ImprintPageModel>
+    {
+        public ImprintPage()
+        {
+            InitializeComponent();
+            // The page draws its own title strip and navigation bar.
+            NavigationPage.SetHasNavigationBar(this, false);
+        }
+    }
+}
