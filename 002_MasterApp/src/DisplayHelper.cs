@@ -1,9 +1,8 @@
-// MasterAppPageModel names FlowListView (the home menu grid) without importing its namespace.
-global using DLToolkit.Forms.Controls;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
+using DLToolkit.Forms.Controls;
 using MasterApp.Pages.Views;
 using MasterApp.Resources;
 using Xamarin.Forms;
