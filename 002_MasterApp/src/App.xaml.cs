@@ -113,11 +113,12 @@ namespace MasterApp
 		{
 			if (Network.hasConnectivity() == false)
 			{
-                // The hint shows when the count is 0 or above the gap, otherwise the count grows.
+                // The hint shows when the count is 0 or above the gap and it was not hidden,
+                // otherwise the count grows.
                 // If the gap were 3, after OK sets 1, three checks raise it to 4 and the fifth
                 // check shows it.
-                if (SettingsLocal.Default.networkHintCount > Constants.networkHintGap
-                    || SettingsLocal.Default.networkHintCount == 0)
+                if ((SettingsLocal.Default.networkHintCount > Constants.networkHintGap
+                    || SettingsLocal.Default.networkHintCount == 0) && !SettingsLocal.Default.hideNetworkHintAlert)
                 {
                     var answer = await page.DisplayAlert(
                         AppResource.Network,

@@ -243,7 +243,8 @@ namespace FormsHost
             return "! nothing reacts to a " + (longPress ? "long press" : "tap") + " on " + Describe(target);
         }
 
-        // The element a command names: by x:Name first, then by its text (exact, any case, part).
+        // The element a command names: by x:Name first, then by its text or image source (exact,
+        // any case, part).
         Element Find(string what)
         {
             var all = new List<(Element element, string text)>();
@@ -298,6 +299,7 @@ namespace FormsHost
                 case InputView i: return i.Placeholder;
                 case TextCell c: return c.Text;
                 case Picker p: return p.Title;
+                case Image i: return (i.Source as FileImageSource)?.File ?? (i.Source as UriImageSource)?.Uri?.ToString();
                 default: return StubText(e);
             }
         }

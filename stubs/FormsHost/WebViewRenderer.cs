@@ -77,7 +77,9 @@ namespace FormsHost
             try
             {
                 var uri = phone.Resolve(url);
-                if (uri.IsFile)
+                if (uri.Scheme == "about")
+                    Show(url, new byte[0], "text/html");
+                else if (uri.IsFile)
                     Show(url, File.ReadAllBytes(uri.LocalPath), Path.GetExtension(uri.LocalPath).StartsWith(".htm") ? "text/html" : "file");
                 else if (!phone.Online)
                     throw new HttpRequestException("no internet connection");
@@ -120,7 +122,7 @@ namespace FormsHost
             var body = Regex.Replace(Encoding.UTF8.GetString(content), @"<(script|style|head)\b.*?</\1>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
             foreach (Match m in Regex.Matches(body, @"<a\b[^>]*href\s*=\s*[""']([^""']*)[""'][^>]*>(.*?)</a>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
                 Links.Add((Text(m.Groups[2].Value), new Uri(page, WebUtility.HtmlDecode(m.Groups[1].Value)).ToString()));
-            body = Regex.Replace(body, @"<(br|/p|/div|/h\d|/li|/tr|/title)\b[^>]*>", "\n", RegexOptions.IgnoreCase);
+            body = Regex.Replace(body, @"<(br|/p|/div|/h\d|/li|/tr)\b[^>]*>", "\n", RegexOptions.IgnoreCase);
             Lines.AddRange(body.Split('\n').Select(Text).Where(l => l.Length > 0));
         }
 
