@@ -17,13 +17,13 @@ namespace MasterApp
 
             for (int i = 0; i < shots.Length; i++)
             {
-                // The modules read the tapped cell's picture and its path and file name back from
-                // the cell's children (the labels by ClassId).
+                // The modules read the tapped cell's picture, its path and its capture time (the
+                // file_label, by which they find the result entry) back from the cell's children.
                 var cell = new MR.Gestures.StackLayout { Padding = new Thickness(2) };
                 cell.Children.Add(new CachedImage { Source = shots[i].Source, Aspect = Aspect.AspectFill, HeightRequest = 100 });
                 cell.Children.Add(new Label { Text = shots[i].Title, FontSize = 12, TextColor = shots[i].Uploaded ? Constants.successColor : Constants.neutralColor });
                 cell.Children.Add(new Label { Text = shots[i].Path, ClassId = "uri_label", IsVisible = false });
-                cell.Children.Add(new Label { Text = System.IO.Path.GetFileName(shots[i].Path), ClassId = "file_label", IsVisible = false });
+                cell.Children.Add(new Label { Text = shots[i].Title, ClassId = "file_label", IsVisible = false });
                 cell.LongPressing += longPressed;
                 cell.Tapped += tapped;
                 Children.Add(cell, i % columns, i / columns);

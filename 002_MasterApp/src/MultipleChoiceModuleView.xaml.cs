@@ -193,10 +193,8 @@ public partial class MultipleChoiceModuleView : ContentView
 									setIsChanged = true;
 								}
 							} else {
-								// The first chosen answer is stored with id "0", not its element
-								// id.
 								valuesSet = new string[] {ll.Text};
-								valuesSetEid = new string[] {"0"};
+								valuesSetEid = new string[] {model.elements.Find(em1 => em1.text.Replace('|', ':') == ll.Text).id.ToString()};
 							}
 
 							rem.value_text = String.Join ("|", valuesSet);
@@ -229,16 +227,7 @@ public partial class MultipleChoiceModuleView : ContentView
 
 							fh.saveResultToFile (rm, model.sid);
 
-							int completedCount = 0;
-							foreach (int[] intValueMC in intValuesMC) {
-								completedCount += intValueMC [1];
-							}
-
-							// Pages are re-checked only while at most one option is flagged, which
-							// covers the moves from zero to one and from one to zero.
-							if(completedCount < 2) {
-								MessagingCenter.Send<object, string> (this, "CheckPagesCompleted", "");
-							}
+							MessagingCenter.Send<object, string> (this, "CheckPagesCompleted", "");
 						};
 						nsl.GestureRecognizers.Add (tgr);
 

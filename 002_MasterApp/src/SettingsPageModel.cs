@@ -63,16 +63,10 @@ namespace MasterApp
             UserPassword.Text = AppProperties.UserPassword;
             SurveyPassword.Text = AppProperties.SurveyPassword;
 
-            // These lambdas cannot be removed, so each call to Init adds another handler and one
-            // tap then opens the page more than once.
-            changePWLabel.Tapped += (object sender, TapEventArgs e) =>
-            {
-                nc.TapCommandExecute("webview", Constants.URL_Password, "Passwort ändern");
-            };
-            forgotPWLabel.Tapped += (object sender, TapEventArgs e) =>
-            {
-                nc.TapCommandExecute("webview", Constants.URL_PasswordFogotten, "Passwort vergessen");
-            };
+            changePWLabel.Tapped -= ChangePW_Tapped;
+            changePWLabel.Tapped += ChangePW_Tapped;
+            forgotPWLabel.Tapped -= ForgotPW_Tapped;
+            forgotPWLabel.Tapped += ForgotPW_Tapped;
 
             // The navigation bar is sized from the main page width, so Init must run after the
             // main page has been laid out.
@@ -80,10 +74,21 @@ namespace MasterApp
             setLayout();
         }
 
+        private void ChangePW_Tapped(object sender, TapEventArgs e)
+        {
+            nc.TapCommandExecute("webview", Constants.URL_Password, "Passwort ändern");
+        }
+
+        private void ForgotPW_Tapped(object sender, TapEventArgs e)
+        {
+            nc.TapCommandExecute("webview", Constants.URL_PasswordFogotten, "Passwort vergessen");
+        }
+
         public async void saveData(object sender, EventArgs e)
         {
             if (!Network.hasConnectivity())
             {
+                logout = false;
                 await page.DisplayAlert(AppResource.Network, AppResource.Err_no_login_possible, AppResource.OK);
                 return;
             }
@@ -168,6 +173,7 @@ namespace MasterApp
                 }
                 await page.DisplayAlert(hString, messageString, AppResource.OK);
                 AppProperties.UserIsAdmin = false;
+                AppProperties.UserDoesNotLogout = false;
                 SettingsLocal.Default.adminMode = false;
                 AppProperties.UserGroups = "";
             }

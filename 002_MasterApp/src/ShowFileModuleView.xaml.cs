@@ -215,7 +215,7 @@ namespace MasterApp
                     {
                         sendMail();
                     }
-                    else if(arg.StartsWith("[DEBUG] Externer Browser"))
+                    else if(arg != null && arg.StartsWith("[DEBUG] Externer Browser"))
                     {
                         external = true;
                         fileTapped(null,null);

@@ -344,6 +344,15 @@ namespace MasterApp
                 page = this.GetCurrentPage<SurvPageModel>();
                 overlay = page.FindByName<AbsoluteLayout>("overlay");
                 overlay.IsVisible = false;
+                pagesContainer = page.FindByName<StackLayout>("pagesContainer");
+                sectionsContainer = page.FindByName<StackLayout>("sectionsContainer");
+                pageIconsContainer = page.FindByName<StackLayout>("pageIconsContainer");
+                // setLayout (OrientationChange) uses these too.
+                sectionsContainerColDef = page.FindByName<ColumnDefinition>("sectionsContainerColDef");
+                pageIconsContainerColDef = page.FindByName<ColumnDefinition>("pageIconsContainerColDef");
+                pagesContainerColDef = page.FindByName<ColumnDefinition>("pagesContainerColDef");
+                pageBackButton = page.FindByName<StackLayout>("BackButton");
+                searchInput = page.FindByName<RadAutoCompleteView>("autoComplete");
                 createEmptyPage("Das Passwort ist nicht korrekt, bitte geben Sie das korrekte Passwort in den Einstellungen an.");
             }
         }
@@ -699,6 +708,10 @@ namespace MasterApp
                         }
 
                         pagesContainer.Children.Add(new PagesView(lst));
+                        if (isSmallLayout)
+                        {
+                            showPageView();
+                        }
                         break;
                     }
                 case "goLeft":

@@ -308,7 +308,7 @@ namespace MasterApp
 			Tools.updatePickerCollectionItemsWithStringList (FilteredSubCategories1, filteredSubCategories1, 2);
 
 			if ((SettingsLocal.Default.actualSubCategory1 != null) == true && firstRun == true) {
-				subCategory1_Picker.SelectedItem = Tools.getTranslatedCatItem (SettingsLocal.Default.actualSubCategory1, 3);
+				subCategory1_Picker.SelectedItem = Tools.getTranslatedCatItem (SettingsLocal.Default.actualSubCategory1, 2);
 			}
 			else {
 				subCategory1_Picker.SelectedIndex = 0;
@@ -390,8 +390,8 @@ namespace MasterApp
 			// the next Init reloads.
 			if ((ConstantsCommon.returnFromSurvey == false) == true) {
 				ReloadData ();
-				ConstantsCommon.returnFromSurvey = false;
 			}
+			ConstantsCommon.returnFromSurvey = false;
 		}
 
 		/// <summary>

@@ -54,9 +54,12 @@ namespace MasterApp
             return categories.Where(cat => cat == heading || parents.Any(s => hasCategory(s, cat, type))).ToList();
         }
 
+        /// <summary>
+        /// "All" and the heading narrow nothing.
+        /// </summary>
         public static List<SurveyModel> filterSurveysByCategory(List<SurveyModel> surveys, string category, int type)
         {
-            return surveys.Where(s => hasCategory(s, category, type)).ToList();
+            return surveys.Where(s => category == Resources.AppResource.All || category == heading || hasCategory(s, category, type)).ToList();
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -39,6 +40,8 @@ namespace FormsHost
             Tee.Install();
             ui.Invoke(() =>
             {
+                // A new phone: no subscriber of an app started earlier in this process hears it.
+                typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
                 Device.PlatformServices = new PlatformServices(ui, Path.Combine(dataDir, "forms-cache"));
                 Device.Info = screen = new ScreenInfo(new Size(400, 800));
                 Device.SetIdiom(TargetIdiom.Phone);
@@ -249,6 +252,11 @@ namespace FormsHost
         {
             var all = new List<(Element element, string text)>();
             Collect(TopPage(), all);
+            // "name#n": the n-th element of that x:Name (module views name their fields alike).
+            var hash = what.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(what.Substring(hash + 1), out var n))
+                return all.Where(x => NameOf(x.element) == what.Substring(0, hash)).Skip(n - 1).FirstOrDefault().element
+                    ?? throw new ArgumentException("no element " + what + " on the screen");
             var found = all.FirstOrDefault(x => NameOf(x.element) == what).element
                 ?? all.FirstOrDefault(x => x.text == what).element
                 ?? all.FirstOrDefault(x => string.Equals(x.text, what, StringComparison.OrdinalIgnoreCase)).element

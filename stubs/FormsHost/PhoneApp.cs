@@ -33,6 +33,7 @@ namespace FormsHost
         // dataDir: files/ (the app's own folder), shared_prefs/ (settings), external/ (shared).
         public void Start(string serverUrl, string dataDir)
         {
+            ResetSession();
             string s = serverUrl.TrimEnd('/');
             var server = new Uri(s);
             ConstantsCommon.baseURL = ConstantsCommon.survURL = ConstantsCommon.baseWebURL = ConstantsCommon.WP_callback = s;
@@ -54,6 +55,15 @@ namespace FormsHost
             Plugin.Settings.CrossSettings.FilePath = Path.Combine(dataDir, "shared_prefs", "settings.json");
             sharedDir = Path.Combine(dataDir, "external");
             Boot(() => new App(), dataDir);
+        }
+
+        // Each start is a new app session: SettingsLocal, the app's per-session state, starts
+        // fresh (a second Phone in one process, as in tests, would otherwise see the first one's).
+        static void ResetSession()
+        {
+            var fresh = new SettingsLocal();
+            foreach (var p in typeof(SettingsLocal).GetProperties().Where(p => p.CanWrite))
+                p.SetValue(SettingsLocal.Default, p.GetValue(fresh));
         }
 
         void Register()

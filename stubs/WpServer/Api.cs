@@ -3,9 +3,11 @@
 // with a JSON object; a body {"data": "..."} carries that object encoded (Codec, the shared
 // encodeString), and then the answer is encoded too. A user is named by "user" or, encoded, by
 // "user_enc". Answers are JSON objects with "error": none | wrongPassword | unknownUser |
-// tokenDoesntMatch | noAccess | notFound, and what was asked for. The survey list goes by "email"
-// (and "type", 0 for all); a survey by "id" to the e-mails it names, to all when it is a demo, and
-// with "install" 1 (an app link) to whoever gives its access password ("survey_password"), if any.
+// tokenDoesntMatch | notFound, and what was asked for. The survey list goes by "email"
+// (and "type", 0 for all); a survey by "id" to anyone: the access check is its own call
+// (check_user_access), which the app makes when a code asks for it: the e-mails the survey names,
+// all when it is a demo, and with "install" 1 (an app link) whoever gives its access password
+// ("survey_password"), if any.
 // Endpoint names ending in A (or ATest) need the bearer token in the Authorization header; names
 // with Test / login_test take part in the device test: their login registers the device ID, and
 // their survey loads refuse another device than the registered one (tokenDoesntMatch).
@@ -181,7 +183,7 @@ namespace WpServer
             {
                 return Error("tokenDoesntMatch");
             }
-            return Allowed(c, survey) ? Ok("survey", Served(c, survey)) : Error("noAccess");
+            return Ok("survey", Served(c, survey));
         }
 
         // The survey as the app gets it: without the server's own fields, with each file's size and

@@ -155,7 +155,7 @@ namespace MasterApp.Tests
             SurveyModel full = await new RestService().getSurveyByID(101, false);
             ModuleModel pdf = full.modules.Single(m => m.slug == "send_pdf");
             Assert.Equal(new FileInfo(backend.ServerFile("wp-content/uploads/app/sicherheitshandbuch.pdf")).Length, pdf.elements[0].filesize);
-            Assert.Null(await new RestService().getSurveyByID(105, false));
+            Assert.Null(await new RestService().getSurveyByID(105, false, 1));
         }
 
         [Fact]

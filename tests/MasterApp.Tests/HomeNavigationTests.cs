@@ -1,0 +1,81 @@
+using System.Globalization;
+using System.IO;
+using Plugin.Multilingual;
+using Xunit;
+
+namespace MasterApp.Tests
+{
+    // The home page's navigation through FormsHost's phone with the in-process backend.
+    [Collection("app statics")]
+    public class HomeNavigationTests : IClassFixture<BackendFixture>
+    {
+        readonly BackendFixture backend;
+
+        public HomeNavigationTests(BackendFixture backend)
+        {
+            this.backend = backend;
+        }
+
+        FormsHost.Phone StartPhone(string name)
+        {
+            // What a new process would start with: earlier phones' apps in this process would answer
+            // this phone's back key too, and a survey left open there keeps the course list from loading.
+            typeof(Xamarin.Forms.MessagingCenter).GetMethod("ClearSubscribers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.Invoke(null, null);
+            ConstantsCommon.returnFromSurvey = false;
+            var phone = new FormsHost.Phone();
+            phone.Start(backend.Server.Url, Path.Combine(backend.Dir, name));
+            return phone;
+        }
+
+        [Fact]
+        public void Menu_tile_opens_the_web_view_with_its_title_and_the_app_parameters()
+        {
+            var phone = StartPhone("tile");
+
+            var screen = phone.Execute("tap Neuigkeiten");
+
+            Assert.StartsWith("== WebViewPage ==", screen);
+            Assert.Contains("label title: Neuigkeiten", screen);
+            Assert.Contains("web: " + backend.Server.Url + "/news/?hide_header_footer=1&source=app (loaded)", screen);
+            Assert.StartsWith("== MasterAppPage ==", phone.Execute("tap closeButton"));
+        }
+
+        [Theory]
+        [InlineData("de-AT", "ImprintPage_de", "Datenschutzerklärung")]
+        [InlineData("es-ES", "ImprintPage_es", "Protección de datos")]
+        [InlineData("fr-FR", "ImprintPage", "Data protection")]
+        public void Datenschutz_opens_the_imprint_page_of_the_device_culture(string culture, string page, string title)
+        {
+            var device = CrossMultilingual.Current.DeviceCultureInfo;
+            CrossMultilingual.Current.DeviceCultureInfo = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(culture);
+            try
+            {
+                var screen = StartPhone("imprint-" + culture).Execute("tap PrivacyTitle");
+
+                Assert.StartsWith("== " + page + " ==\nlabel title: " + title + "\n", screen);
+            }
+            finally
+            {
+                CrossMultilingual.Current.DeviceCultureInfo = device;
+                CultureInfo.DefaultThreadCurrentUICulture = null;
+            }
+        }
+
+        [Fact]
+        public void Back_key_goes_one_step_up_from_survey_list_and_web_view()
+        {
+            var phone = StartPhone("back");
+            foreach (var command in new[] { "tap Settings", "type Username anna", "type Password anna-pass-1", "tap SaveButton", "answer OK", "tap Home", "tap MOLA", "tap Hilfe" })
+                phone.Execute(command);
+
+            Assert.StartsWith("== SurveysPage", phone.Execute("back"));
+            Assert.StartsWith("== MasterAppPage", phone.Execute("back"));
+            phone.Execute("tap videoportal_icon_144.png");
+            phone.Execute("tap Einführungsvideo");
+            Assert.Contains("web: " + backend.Server.Url + "/videoportal/", phone.Execute("back"));
+            phone.Execute("tap closeButton");
+            phone.Execute("back");
+            Assert.Contains("back at the root", phone.Output);
+        }
+    }
+}
