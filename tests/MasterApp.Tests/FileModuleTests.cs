@@ -26,8 +26,6 @@ namespace MasterApp.Tests
         // anna logged in, survey 101 open on a wide screen; prepare runs before the survey opens.
         FormsHost.Phone StartPhone(string name, Action<string> prepare = null)
         {
-            // Earlier phones' apps in this process would answer this phone's messages too.
-            typeof(MessagingCenter).GetMethod("ClearSubscribers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.Invoke(null, null);
             // An earlier phone's survey page left it set (a fresh app starts with false), which skips the list load.
             ConstantsCommon.returnFromSurvey = false;
             var phone = new FormsHost.Phone();
