@@ -18,9 +18,7 @@ namespace MasterApp.Tests
 
         FormsHost.Phone StartPhone(string name)
         {
-            // What a new process would start with: earlier phones' apps in this process would answer
-            // this phone's back key too, and a survey left open there keeps the course list from loading.
-            typeof(Xamarin.Forms.MessagingCenter).GetMethod("ClearSubscribers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.Invoke(null, null);
+            // A survey left open by an earlier phone in this process keeps the course list from loading.
             ConstantsCommon.returnFromSurvey = false;
             var phone = new FormsHost.Phone();
             phone.Start(backend.Server.Url, Path.Combine(backend.Dir, name));

@@ -24,8 +24,6 @@ namespace MasterApp.Tests
         // on the survey list of a wide screen.
         FormsHost.Phone StartPhone(string name)
         {
-            // Earlier phones' apps in this process would answer this phone's messages too.
-            typeof(Xamarin.Forms.MessagingCenter).GetMethod("ClearSubscribers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.Invoke(null, null);
             // A survey opened by an earlier phone would keep this one's survey list from loading.
             ConstantsCommon.returnFromSurvey = false;
             var phone = new FormsHost.Phone();
