@@ -57,10 +57,12 @@ namespace FormsHost
             Boot(() => new App(), dataDir);
         }
 
-        // Each start is a new app session: SettingsLocal, the app's per-session state, starts
-        // fresh (a second Phone in one process, as in tests, would otherwise see the first one's).
+        // Each start is a new app session: SettingsLocal, the app's per-session state, and the flag
+        // of a survey left open start fresh (a second Phone in one process, as in tests, would
+        // otherwise see the first one's).
         static void ResetSession()
         {
+            ConstantsCommon.returnFromSurvey = false;
             var fresh = new SettingsLocal();
             foreach (var p in typeof(SettingsLocal).GetProperties().Where(p => p.CanWrite))
                 p.SetValue(SettingsLocal.Default, p.GetValue(fresh));

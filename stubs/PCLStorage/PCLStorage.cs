@@ -9,17 +9,13 @@ namespace PCLStorage
 {
     public enum CreationCollisionOption
     {
-        GenerateUniqueName,
         ReplaceExisting,
-        FailIfExists,
         OpenIfExists
     }
 
     public enum NameCollisionOption
     {
-        GenerateUniqueName,
-        ReplaceExisting,
-        FailIfExists
+        ReplaceExisting
     }
 
     public enum ExistenceCheckResult
@@ -39,7 +35,6 @@ namespace PCLStorage
 
     public interface IFolder
     {
-        string Name { get; }
         string Path { get; }
         Task<IList<IFile>> GetFilesAsync();
         Task<IFolder> CreateFolderAsync(string desiredName, CreationCollisionOption option);
@@ -69,39 +64,21 @@ namespace PCLStorage
             return Task.FromResult<IFolder>(Directory.Exists(path) ? new LocalFolder(path) : null);
         }
 
-        // Where a new item of this path goes: an existing one is kept (OpenIfExists) or replaced,
-        // fails, or the new name gets a number: "name (2).ext".
+        // Where a new item of this path goes: an existing one is replaced or kept (OpenIfExists).
         internal static string Target(string path, CreationCollisionOption option)
         {
-            if (!File.Exists(path) && !Directory.Exists(path))
+            if (option == CreationCollisionOption.ReplaceExisting)
             {
-                return path;
+                if (File.Exists(path))
+                {
+                    File.Delete(path);
+                }
+                else if (Directory.Exists(path))
+                {
+                    Directory.Delete(path, true);
+                }
             }
-            switch (option)
-            {
-                case CreationCollisionOption.GenerateUniqueName:
-                    var unique = path;
-                    for (int i = 2; File.Exists(unique) || Directory.Exists(unique); i++)
-                    {
-                        unique = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(path),
-                            System.IO.Path.GetFileNameWithoutExtension(path) + " (" + i + ")" + System.IO.Path.GetExtension(path));
-                    }
-                    return unique;
-                case CreationCollisionOption.ReplaceExisting:
-                    if (File.Exists(path))
-                    {
-                        File.Delete(path);
-                    }
-                    else
-                    {
-                        Directory.Delete(path, true);
-                    }
-                    return path;
-                case CreationCollisionOption.FailIfExists:
-                    throw new IOException("Already exists: " + path);
-                default:
-                    return path;
-            }
+            return path;
         }
     }
 
@@ -127,7 +104,7 @@ namespace PCLStorage
 
         public Task MoveAsync(string newPath, NameCollisionOption collisionOption)
         {
-            // NameCollisionOption has the first three values of CreationCollisionOption.
+            // NameCollisionOption's value is CreationCollisionOption's first.
             var target = LocalFileSystem.Target(newPath, (CreationCollisionOption)collisionOption);
             File.Move(Path, target);
             Path = target;
@@ -142,7 +119,6 @@ namespace PCLStorage
             Path = path;
         }
 
-        public string Name => System.IO.Path.GetFileName(Path);
         public string Path { get; }
 
         public Task<IList<IFile>> GetFilesAsync()

@@ -11,16 +11,11 @@ namespace Plugin.Media.Abstractions
 {
     public enum PhotoSize
     {
-        Small,
-        Medium,
-        Large,
-        Full
+        Large
     }
 
     public enum VideoQuality
     {
-        Low,
-        Medium,
         High
     }
 

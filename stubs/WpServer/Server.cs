@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.FileProviders;
 using Microsoft.Extensions.Hosting;
@@ -14,7 +13,7 @@ using Microsoft.Extensions.Logging;
 
 namespace WpServer
 {
-    public sealed class Server : IDisposable, IAsyncDisposable
+    public sealed class Server : IDisposable
     {
         WebApplication web;
         Ftp ftp;
@@ -22,32 +21,30 @@ namespace WpServer
         public string Url { get; private set; }
         public int FtpPort { get; private set; }
         public string DataDir { get; private set; }
-        internal Store Store { get; private set; }
 
         public static Server Start(int port, string dataDir)
         {
             return StartAsync(port, dataDir).GetAwaiter().GetResult();
         }
 
-        public static async Task<Server> StartAsync(int port, string dataDir)
+        static async Task<Server> StartAsync(int port, string dataDir)
         {
             var server = new Server { Url = "http://127.0.0.1:" + port, FtpPort = port + 1, DataDir = Path.GetFullPath(dataDir) };
-            server.Store = new Store(server.DataDir);
+            var store = new Store(server.DataDir);
 
             var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.ClearProviders();
             builder.Services.AddSingleton<IHostLifetime, NoSignals>();
             builder.WebHost.UseUrls(server.Url);
             server.web = builder.Build();
-            var types = new FileExtensionContentTypeProvider();
-            server.web.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(server.Store.WebRoot), ContentTypeProvider = types, ServeUnknownFileTypes = true });
-            Api.Map(server.web, server.Store);
-            Pages.Map(server.web, server.Store);
+            server.web.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(store.WebRoot), ServeUnknownFileTypes = true });
+            Api.Map(server.web, store);
+            Pages.Map(server.web, store);
             await server.web.StartAsync();
 
             server.ftp = new Ftp();
-            var ftpLogin = server.Store.Db["ftp"];
-            await server.ftp.StartAsync(server.Store.FtpRoot, server.FtpPort, (string)ftpLogin["user"], (string)ftpLogin["password"]);
+            var ftpLogin = store.Db["ftp"];
+            await server.ftp.StartAsync(store.FtpRoot, server.FtpPort, (string)ftpLogin["user"], (string)ftpLogin["password"]);
             return server;
         }
 
@@ -59,7 +56,7 @@ namespace WpServer
             public Task StopAsync(CancellationToken token) => Task.CompletedTask;
         }
 
-        public async ValueTask DisposeAsync()
+        async Task StopAsync()
         {
             await ftp.StopAsync();
             await web.StopAsync();
@@ -68,7 +65,7 @@ namespace WpServer
 
         public void Dispose()
         {
-            DisposeAsync().AsTask().GetAwaiter().GetResult();
+            StopAsync().GetAwaiter().GetResult();
         }
     }
 }

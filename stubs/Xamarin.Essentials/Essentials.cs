@@ -7,10 +7,8 @@ namespace Xamarin.Essentials
 {
     public enum DeviceIdiom
     {
-        Unknown,
         Phone,
-        Tablet,
-        Desktop
+        Tablet
     }
 
     public static class DeviceInfo

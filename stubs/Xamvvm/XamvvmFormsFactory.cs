@@ -34,16 +34,15 @@ namespace Xamvvm
     {
         readonly Dictionary<Type, Page> pages = new Dictionary<Type, Page>();
         readonly Dictionary<Type, Func<Page>> navigationPages = new Dictionary<Type, Func<Page>>();
+        readonly Application app;
 
         public XamvvmFormsFactory(Application app)
         {
-            App = app;
+            this.app = app;
         }
 
-        public Application App { get; }
-
         // The navigation pages that models push onto and pop from.
-        public INavigation Navigation => App.MainPage.Navigation;
+        public INavigation Navigation => app.MainPage.Navigation;
 
         public void RegisterNavigationPage<TNavPageModel>(Func<IBasePage<IBasePageModel>> initialPage) where TNavPageModel : class, IBasePageModel
         {

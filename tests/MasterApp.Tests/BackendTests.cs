@@ -37,6 +37,14 @@ namespace MasterApp.Tests
 
         public string Dir => dir;
 
+        // FormsHost's phone started on this backend, its data in Dir/name.
+        public FormsHost.Phone StartPhone(string name)
+        {
+            var phone = new FormsHost.Phone();
+            phone.Start(Server.Url, Path.Combine(dir, name));
+            return phone;
+        }
+
         // The server's copy of a file of its web site.
         public string ServerFile(string webPath) => Path.Combine(Server.DataDir, "ftp", "html", "wordpress", webPath);
 

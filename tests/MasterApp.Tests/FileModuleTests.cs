@@ -26,10 +26,7 @@ namespace MasterApp.Tests
         // anna logged in, survey 101 open on a wide screen; prepare runs before the survey opens.
         FormsHost.Phone StartPhone(string name, Action<string> prepare = null)
         {
-            // An earlier phone's survey page left it set (a fresh app starts with false), which skips the list load.
-            ConstantsCommon.returnFromSurvey = false;
-            var phone = new FormsHost.Phone();
-            phone.Start(backend.Server.Url, Path.Combine(backend.Dir, name));
+            var phone = backend.StartPhone(name);
             phone.Execute("tap Settings");
             phone.Execute("type Username anna");
             phone.Execute("type Password anna-pass-1");

@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.IO;
 using Plugin.Multilingual;
 using Xunit;
 
@@ -16,19 +15,10 @@ namespace MasterApp.Tests
             this.backend = backend;
         }
 
-        FormsHost.Phone StartPhone(string name)
-        {
-            // A survey left open by an earlier phone in this process keeps the course list from loading.
-            ConstantsCommon.returnFromSurvey = false;
-            var phone = new FormsHost.Phone();
-            phone.Start(backend.Server.Url, Path.Combine(backend.Dir, name));
-            return phone;
-        }
-
         [Fact]
         public void Menu_tile_opens_the_web_view_with_its_title_and_the_app_parameters()
         {
-            var phone = StartPhone("tile");
+            var phone = backend.StartPhone("tile");
 
             var screen = phone.Execute("tap Neuigkeiten");
 
@@ -48,7 +38,7 @@ namespace MasterApp.Tests
             CrossMultilingual.Current.DeviceCultureInfo = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(culture);
             try
             {
-                var screen = StartPhone("imprint-" + culture).Execute("tap PrivacyTitle");
+                var screen = backend.StartPhone("imprint-" + culture).Execute("tap PrivacyTitle");
 
                 Assert.StartsWith("== " + page + " ==\nlabel title: " + title + "\n", screen);
             }
@@ -62,7 +52,7 @@ namespace MasterApp.Tests
         [Fact]
         public void Back_key_goes_one_step_up_from_survey_list_and_web_view()
         {
-            var phone = StartPhone("back");
+            var phone = backend.StartPhone("back");
             foreach (var command in new[] { "tap Settings", "type Username anna", "type Password anna-pass-1", "tap SaveButton", "answer OK", "tap Home", "tap MOLA", "tap Hilfe" })
                 phone.Execute(command);
 

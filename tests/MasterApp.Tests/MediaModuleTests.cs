@@ -29,8 +29,6 @@ namespace MasterApp.Tests
         // anna logged in, on page "Medien"; files: the phone's module folders, a result to start from.
         FormsHost.Phone OpenMediaPage(string dir, string result = null)
         {
-            // A survey opened by an earlier phone would keep this one's survey list from loading.
-            ConstantsCommon.returnFromSurvey = false;
             var phone = new FormsHost.Phone();
             phone.Start(backend.Server.Url, dir);
             MessagingCenter.Subscribe<object, MessagingModel>(this, "DisplayOverlay", (s, m) => overlayTexts.AddRange(m.text?.Take(1) ?? new string[0]));

@@ -15,8 +15,7 @@ namespace MasterApp.Tests
 
         static FormsHost.Phone Start(BackendFixture backend)
         {
-            var phone = new FormsHost.Phone();
-            phone.Start(backend.Server.Url, Path.Combine(backend.Dir, "phone"));
+            var phone = backend.StartPhone("phone");
             phone.Execute("tap Settings");
             return phone;
         }

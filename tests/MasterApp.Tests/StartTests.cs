@@ -19,8 +19,7 @@ namespace MasterApp.Tests
         [Fact]
         public void Home_page_shows_the_backends_menu_entries_once_loaded()
         {
-            var phone = new FormsHost.Phone();
-            phone.Start(backend.Server.Url, Path.Combine(backend.Dir, "phone"));
+            var phone = backend.StartPhone("phone");
 
             var db = JObject.Parse(File.ReadAllText(Path.Combine(backend.Server.DataDir, "db.json")));
             var entries = db["menus"]!["app_menu"]!.Select(e => e["title"]!.ToString()).ToList();

@@ -27,11 +27,9 @@ namespace MasterApp.Tests
 
         FormsHost.Phone? phone;
 
-        // anna's login as the app stores it, in a phone with its data in dir; the app's statics as
-        // a fresh start has them.
+        // anna's login as the app stores it, in a phone with its data in dir.
         FormsHost.Phone StartAsAnna(string dir)
         {
-            ConstantsCommon.returnFromSurvey = false;
             Plugin.Settings.CrossSettings.FilePath = Path.Combine(dir, "shared_prefs", "settings.json");
             AppProperties.UserName = "anna";
             AppProperties.UserPassword = "anna-pass-1";

@@ -24,10 +24,7 @@ namespace MasterApp.Tests
         // on the survey list of a wide screen.
         FormsHost.Phone StartPhone(string name)
         {
-            // A survey opened by an earlier phone would keep this one's survey list from loading.
-            ConstantsCommon.returnFromSurvey = false;
-            var phone = new FormsHost.Phone();
-            phone.Start(backend.Server.Url, Path.Combine(backend.Dir, name));
+            var phone = backend.StartPhone(name);
             foreach (var command in new[] { "tap Settings", "type Username anna", "type Password anna-pass-1", "tap SaveButton", "answer OK", "answer OK", "tap Home", "size 1024 768", "tap MOLA" })
                 phone.Execute(command);
             return phone;

@@ -82,8 +82,6 @@ namespace MasterApp
 
     public class Token
     {
-        public string token { get; set; }
-        public string secret { get; set; }
     }
 
     /// <summary>
