@@ -38,12 +38,12 @@ namespace MasterApp
             ItemTappedCommand = new BaseCommand(
                 (param) =>
                 {
-                    // Tapped entries are opened in the web view with their own Url and Title;
-                    // anything other than a SimpleItem is ignored.
+                    // Tapped entries are opened with their own Url, Title and window settings, as
+                    // the list menu's entries are; anything other than a SimpleItem is ignored.
                     var item = LastTappedItem as SimpleItem;
                     if (item != null)
                     {
-                        nc.TapCommandExecute("webview", item.Url, item.Title, null);
+                        nc.TapCommandExecute("webview", item.Url, item.Title, null, 0, item.ShowHeaderFooter, item.OpenNewWindow);
                     }
                 });
             // ItemTappedCommand only reads nc when the command runs, so creating nc after the

@@ -26,6 +26,10 @@ namespace MasterApp.Tests
             Assert.Contains("label title: Neuigkeiten", screen);
             Assert.Contains("web: " + backend.Server.Url + "/news/?hide_header_footer=1&source=app (loaded)", screen);
             Assert.StartsWith("== MasterAppPage ==", phone.Execute("tap closeButton"));
+
+            // An entry that opens in a new window goes to the external browser; no page is pushed.
+            Assert.StartsWith("== MasterAppPage ==", phone.Execute("tap Hersteller"));
+            Assert.Contains("[browser] " + backend.Server.Url + "/seite/hersteller/", phone.Output);
         }
 
         [Theory]
