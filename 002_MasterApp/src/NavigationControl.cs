@@ -270,7 +270,7 @@ namespace MasterApp
 							return;
 						}
 
-						bool removeHeaderFooter = true;
+						bool removeHeaderFooter = showHeaderFooter != 1;
 
 						switch (s.ToString())
 						{

@@ -30,6 +30,8 @@ namespace MasterApp.Tests
             // An entry that opens in a new window goes to the external browser; no page is pushed.
             Assert.StartsWith("== MasterAppPage ==", phone.Execute("tap Hersteller"));
             Assert.Contains("[browser] " + backend.Server.Url + "/seite/hersteller/", phone.Output);
+            // An entry that shows the site's header and footer gets no hide parameter.
+            Assert.Contains("web: " + backend.Server.Url + "/feedback/?source=app (loaded)", phone.Execute("tap Ihre Meinung"));
         }
 
         [Theory]
