@@ -44,6 +44,10 @@ namespace MasterApp
         {
             var ps = this;
             var rm = fh.loadResultFromFile(model.sid);
+            if (rm == null)
+            {
+                rm = new ResultModel();
+            }
             var rem = fh.getResultModelWithMID(model.id, rm.result);
             string alreadySelected = "";
             if (rem != null && rem.value_text != null)

@@ -232,8 +232,6 @@ namespace MasterApp
             // Section indices arrive in longs[0]; a click on a different section rebuilds the page
             // icons and opens that section's first page.
             MessagingCenter.Subscribe<object, MessagingModel>(this, "SectionClicked", (sender, args) => {
-                inSearchMode = false;
-                
                 if (args.longs[0] != actualSection)
                 {
                     actualSection = (int)args.longs[0];
@@ -275,12 +273,12 @@ namespace MasterApp
             });
 
             MessagingCenter.Subscribe<object, MessagingModel>(this, "PageIconClicked", (sender, args) => {
-                inSearchMode = false;
                 int pageNumber = (int)args.longs[0];
                 
                 // In simple search on a small layout, tapping the current page again still reopens
-                // it, because the page view may have been hidden by the back button.
-                if (pageNumber != current_page_index || (Constants.simpleSearch && isSmallLayout))
+                // it, because the page view may have been hidden by the back button. It is also
+                // reopened when the pages list has taken its place.
+                if (pageNumber != current_page_index || (Constants.simpleSearch && isSmallLayout) || !pagesContainer.Children.Contains(pages[pageNumber]))
                 {
                     switchPage(pageNumber);
                     setPageBorder(pageNumber);
@@ -338,6 +336,8 @@ namespace MasterApp
                 // Only this module is shown, through createGivenModules after the data has loaded.
                 moduleIDsToShow = new int[] { mid } ;
                 Init(title, s, true);
+                // Not opened from the survey list, so going back loads the list.
+                ConstantsCommon.returnFromSurvey = false;
             }
             else
             {
@@ -353,6 +353,9 @@ namespace MasterApp
                 pagesContainerColDef = page.FindByName<ColumnDefinition>("pagesContainerColDef");
                 pageBackButton = page.FindByName<StackLayout>("BackButton");
                 searchInput = page.FindByName<RadAutoCompleteView>("autoComplete");
+                // The cached page may still show an earlier survey's title and page column.
+                this.PageTitle = "";
+                setLayout(Application.Current.MainPage.Width, Application.Current.MainPage.Height);
                 createEmptyPage("Das Passwort ist nicht korrekt, bitte geben Sie das korrekte Passwort in den Einstellungen an.");
             }
         }
@@ -823,6 +826,9 @@ namespace MasterApp
         /// </summary>
         public void switchPage(int new_page_index)
         {
+            rebuildPagesAfterSearch();
+            inSearchMode = false;
+
             if (pagesContainer.Children.Count > 0)
             {
                 pagesContainer.Children.RemoveAt(0);
@@ -836,6 +842,21 @@ namespace MasterApp
 
             current_page_index = new_page_index;
             actualPage = current_page_index;
+        }
+
+        /// <summary>
+        /// The search results have module views of their own, so answers given there are newer
+        /// than the pages built before: these are built again (without UI) from the result file.
+        /// </summary>
+        void rebuildPagesAfterSearch()
+        {
+            if (inSearchMode)
+            {
+                for (int i = 0; i < pages.Length; i++)
+                {
+                    createPage(i, false, false);
+                }
+            }
         }
 
         /// <summary>
@@ -1447,6 +1468,7 @@ namespace MasterApp
         /// </summary>
         public void saveAllData(bool showAlert = true)
         {
+            rebuildPagesAfterSearch();
             ResultModel rm = fh.loadResultFromFile(survey.id);
             bool isStored = false;
             if (rm.result != null)

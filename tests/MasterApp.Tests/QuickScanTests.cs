@@ -52,6 +52,46 @@ namespace MasterApp.Tests
             Assert.Contains("label moduleTitle: Prüfablauf", opened);
         }
 
+        // anna logged in, on the home page.
+        FormsHost.Phone AnnaAtHome(string name)
+        {
+            var phone = backend.StartPhone(name);
+            foreach (var command in new[] { "tap Settings", "type Username anna", "type Password anna-pass-1", "tap SaveButton", "answer OK", "answer OK", "tap Home" })
+                phone.Execute(command);
+            return phone;
+        }
+
+        string Scan(FormsHost.Phone phone, string code)
+        {
+            phone.Execute("tap " + AppResource.Quick_Scan);
+            return phone.Execute("scan " + QrPng(code, Path.Combine(backend.Dir, Guid.NewGuid().ToString("N") + ".png")));
+        }
+
+        [Fact]
+        public void A_refused_code_after_an_opened_course_shows_the_password_message_without_the_old_title()
+        {
+            var phone = AnnaAtHome("refused-after-opened");
+            Scan(phone, "appconnect://module?sid=101&mid=1001");
+            phone.Execute("back");
+
+            string refused = Scan(phone, "appconnect://module?sid=105&mid=5001");
+
+            Assert.DoesNotContain("Grundkurs Elektrik", refused);
+            Assert.Contains("label: Das Passwort ist nicht korrekt", refused);
+        }
+
+        [Fact]
+        public void Back_from_a_course_opened_by_a_code_shows_the_users_courses()
+        {
+            var phone = AnnaAtHome("back-after-code");
+            Scan(phone, "appconnect://module?sid=101&mid=1001");
+
+            string list = phone.Execute("back");
+
+            Assert.StartsWith("== SurveysPage ==", list);
+            Assert.Contains("label: Grundkurs Elektrik", list);
+        }
+
         [Theory]
         [InlineData("appconnect://module?sid=105&mid=5001&install=1&check_access=0", "105 5001 1 0")]
         [InlineData("appconnect://module?mid=1001&sid=101", "101 1001 0 1")]

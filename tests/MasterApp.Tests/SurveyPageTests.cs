@@ -89,6 +89,53 @@ namespace MasterApp.Tests
             Assert.Equal(single == "2" ? "" : "2", stored(1007).value);
         }
 
+        // With no result file and offline, the result stays unloaded while the pages are built.
+        [Fact]
+        public void A_course_opened_before_its_result_is_loaded_shows_its_single_choice()
+        {
+            var phone = StartPhone("no-result");
+            phone.Execute("tap Grundkurs Elektrik");
+            phone.Execute("back");
+            File.Delete(Path.Combine(backend.Dir, "no-result", "files", "result-101-0.txt"));
+            phone.Execute("net none");
+
+            phone.Execute("tap Grundkurs Elektrik");
+            string output = phone.Output, screen = phone.Execute("tap seite-2.png");
+            phone.Execute("net wifi");
+
+            Assert.DoesNotContain("[app error]", output);
+            Assert.Contains("label: 230 V", screen);
+        }
+
+        // The name typed on page "Fragen" is changed in the search results, then changed there
+        // again while a photo is uploaded (which saves all pages).
+        [Fact]
+        public void An_answer_changed_in_the_search_results_is_shown_and_kept_on_its_page()
+        {
+            var phone = StartPhone("search-answer");
+            File.WriteAllBytes(Path.Combine(backend.Dir, "search.jpg"), new byte[] { 0xFF, 0xD8, 1 });
+            foreach (var command in new[] { "tap Grundkurs Elektrik", "tap seite-2.png", "type textInput Anna", "type autoComplete nam", "tap Name", "type textInput Berta", "tap pages.png" })
+                phone.Execute(command);
+            Assert.Contains("entry textInput: Berta\n", phone.Execute("tap Fragen"));
+
+            foreach (var command in new[] { "type autoComplete nam", "tap Name", "type textInput Carla", "type autoComplete Foto", "tap searchButton",
+                "camera " + Path.Combine(backend.Dir, "search.jpg"), "tap Foto.png", "tap Neue Bilder hochladen" })
+                phone.Execute(command);
+
+            var result = JsonConvert.DeserializeObject<ResultModel>(File.ReadAllText(Path.Combine(backend.Dir, "search-answer", "files", "result-101-0.txt")))!;
+            Assert.Equal("Carla", result.result.Single(r => r.mid == 1005).value);
+        }
+
+        [Fact]
+        public void A_page_icon_tapped_after_the_pages_list_shows_its_page()
+        {
+            var phone = StartPhone("icon-after-list");
+            phone.Execute("tap Grundkurs Elektrik");
+            phone.Execute("tap pages.png");
+
+            Assert.Contains("label moduleTitle: Willkommen", phone.Execute("tap icon#1"));
+        }
+
         // Survey 102: section 2 is released 2 minutes after the course start, section 3 a day after that.
         [Theory]
         [InlineData("phone", 1, "Woche 1")]
