@@ -40,15 +40,17 @@ namespace MasterApp
 			MessagingCenter.Subscribe<object, string>(this, "BackButtonPressed", (sender, args) =>
 			{
 				// The back button maps one step up a fixed hierarchy: surveyPages goes to surveys,
-				// and surveys goes to home. On home and unknown pages it is forwarded as
-				// "PressbackButton", and a web view gets "WebViewGoBack" so it can handle its own
-				// history first.
+				// and surveys, settings and imprint go to home. On home and unknown pages it is
+				// forwarded as "PressbackButton", and a web view gets "WebViewGoBack" so it can
+				// handle its own history first.
 				switch (currentPageID)
 				{
 					case "home":
 						MessagingCenter.Send<object, string>(this, "PressbackButton", "");
 						break;
 					case "surveys":
+					case "settings":
+					case "imprint":
 						TapCommandExecute("home");
 						break;
 					case "surveyPages":

@@ -71,5 +71,20 @@ namespace MasterApp.Tests
             phone.Execute("back");
             Assert.Contains("back at the root", phone.Output);
         }
+
+        [Fact]
+        public void Back_from_settings_and_privacy_shows_home_usable_after_the_course_list()
+        {
+            var phone = backend.StartPhone("overlay");
+            foreach (var target in new[] { "Settings", "PrivacyTitle" })
+            {
+                phone.Execute("tap MOLA");
+                phone.Execute("answer OK");
+                phone.Execute("tap " + target);
+                string home = phone.Execute("back");
+                Assert.StartsWith("== MasterAppPage ==", home);
+                Assert.DoesNotContain("\nbusy\n", home);
+            }
+        }
     }
 }
