@@ -14,6 +14,9 @@ namespace MasterApp
         // Background behind the selected section or page icon.
         public static Color colorOBMETRASelected = Color.FromRgb(5, 102, 165); // #0566a5
 
+        // The course list shows its category filter.
+        public static new bool showCategories = true;
+
         // Navigations counted before the offline hint or the slow-network sheet is shown again.
         public static int networkHintGap = 5;
         public static int slowCountGap = 5;

@@ -21,7 +21,6 @@ namespace MasterApp.Tests
 
         public void Dispose()
         {
-            Constants.showCategories = false;
             phone?.SetNet("wifi");
         }
 
@@ -45,7 +44,6 @@ namespace MasterApp.Tests
         [Fact]
         public void MOLA_lists_the_users_surveys_filters_them_and_shows_the_saved_list_offline()
         {
-            Constants.showCategories = true;
             var phone = StartAsAnna(Path.Combine(backend.Dir, "list"));
             var db = JObject.Parse(File.ReadAllText(Path.Combine(backend.Server.DataDir, "db.json")));
             var titles = db["surveys"]!.Where(s => s["emails"]!.Any(e => (string?)e == "anna@example.org")).Select(s => (string)s["title"]!).ToList();
@@ -64,6 +62,17 @@ namespace MasterApp.Tests
             phone.Execute("tap Home");
             phone.Execute("net none");
             Assert.Equal(Items(filtered), Items(phone.Execute("tap MOLA")));
+        }
+
+        [Fact]
+        public void The_category_pickers_are_shown_and_narrow_and_widen_the_list_on_screen()
+        {
+            var phone = StartAsAnna(Path.Combine(backend.Dir, "pickers"));
+            int all = Items(phone.Execute("tap MOLA")).Length;
+
+            Assert.Equal(3, Items(phone.Execute("pick category_main " + Tools.getTranslatedCatItem("Technik", 0))).Length);
+            Assert.Equal(2, Items(phone.Execute("pick category_sub " + Tools.getTranslatedCatItem("Mechanik", 1))).Length);
+            Assert.Equal(all, Items(phone.Execute("pick category_main " + Resources.AppResource.All)).Length);
         }
 
         static readonly SurveyModel[] surveys =
