@@ -4,9 +4,11 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
+using MasterApp.Resources;
 using MasterApp.@static.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Xamarin.Forms;
 
 namespace MasterApp
 {
@@ -166,6 +168,10 @@ namespace MasterApp
             string email = AppProperties.UserEmail == "" ? Constants.DemoUserEmail : AppProperties.UserEmail;
             JObject answer = await post(Constants.WP_TriRESTUrl, endpoint, new JObject { ["type"] = type, ["email"] = email });
             SettingsLocal.Default.loadSurveyError = answer == null ? (int)AppProperties.Api_errors.none : (int)Enum.Parse(typeof(AppProperties.Api_errors), (string)answer["error"]);
+            if (SettingsLocal.Default.loadSurveyError == (int)AppProperties.Api_errors.tokenDoesntMatch)
+            {
+                MessagingCenter.Send<object, string[]>(this, "DisplayAlertSurveys", new string[] { AppResource.Error, AppResource.Logged_in_other, AppResource.OK });
+            }
             if (!ok(answer))
             {
                 return null;

@@ -75,6 +75,19 @@ namespace MasterApp.Tests
             Assert.Equal(all, Items(phone.Execute("pick category_main " + Resources.AppResource.All)).Length);
         }
 
+        [Fact]
+        public void MOLA_tells_a_user_whom_another_phone_logged_out()
+        {
+            var phone = StartAsAnna(Path.Combine(backend.Dir, "pushed"));
+            AppProperties.DeviceID = "other-phone";
+            Assert.True(new RestService().userLogin().Result);
+            AppProperties.DeviceID = "";
+
+            string screen = phone.Execute("tap MOLA");
+            new RestService().userLogin().Wait(); // anna back on this phone for the other tests
+            Assert.Contains("alert: " + Resources.AppResource.Error + " | " + Resources.AppResource.Logged_in_other + "  [", screen);
+        }
+
         static readonly SurveyModel[] surveys =
         {
             new SurveyModel { id = 1, categories = new[] { new[] { "Technik" }, new[] { "Elektrik" }, new[] { "Grundlagen" }, new[] { "Theorie", "Praxis" } } },
