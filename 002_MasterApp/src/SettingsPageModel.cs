@@ -97,11 +97,13 @@ namespace MasterApp
             string oldPassword = UserPassword.Text;
             string oldPasswordSurvey = SurveyPassword.Text;
 
-            // A changed user name invalidates the stored user ID so that it cannot belong to the
-            // previous account.
+            // A changed user name invalidates the stored user ID and the admin and no-logout flags
+            // so that they cannot belong to the previous account.
             if (AppProperties.UserName != oldUser)
             {
                 AppProperties.UserID = ""; //nutzer war nicht eingeloggt oder wird gewechselt
+                AppProperties.UserIsAdmin = false;
+                AppProperties.UserDoesNotLogout = false;
             }
 
             // The entered values are stored before the device check and login, which read them

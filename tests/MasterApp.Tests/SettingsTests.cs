@@ -87,6 +87,21 @@ namespace MasterApp.Tests
         }
 
         [Fact]
+        public void After_an_admin_login_the_next_user_still_gets_the_other_device_warning()
+        {
+            using var backend = new BackendFixture();
+            AppProperties.UserName = "anna";
+            AppProperties.UserPassword = "anna-pass-1";
+            AppProperties.DeviceID = "other-device";
+            Assert.True(new RestService().userLogin().Result);
+            var phone = Start(backend);
+            Save(phone, "admin", "admin-pass-1");
+            phone.Execute("answer " + AppResource.OK);
+
+            Assert.Contains(Alert(AppResource.Login, AppResource.Already_LoggedIn_Warning), Save(phone, "anna", "anna-pass-1"));
+        }
+
+        [Fact]
         public void Offline_nothing_is_sent_and_a_logout_tried_offline_does_not_turn_the_next_login_into_one()
         {
             using var backend = new BackendFixture();
