@@ -1,9 +1,10 @@
 // Stands in for the app's phone platform project: its start (settings of the deployment, the
 // platform classes registered, `new App()`), what its platform code receives and sends
-// (OpenPDF, the back key), the device commands (network, camera, scanner) and the touches that
+// (OpenPDF, the back key), the device commands (network, camera, GPS, scanner) and the touches that
 // the stand-in control packages (MR.Gestures, FlowListView, Telerik) take.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -100,10 +101,17 @@ namespace FormsHost
                     Plugin.Media.CrossMedia.NextFile = Path.GetFullPath(arg);
                     Console.WriteLine("[camera] shoots next: " + arg);
                     return null;
+                case "gps":
+                {
+                    var args = arg.Split(' ');
+                    Plugin.Geolocator.CrossGeolocator.Position = new Plugin.Geolocator.Abstractions.Position { Latitude = double.Parse(args[0], CultureInfo.InvariantCulture), Longitude = double.Parse(args[1], CultureInfo.InvariantCulture) };
+                    Console.WriteLine("[gps] fix: " + arg);
+                    return null;
+                }
                 case "scan":
                     return Scan(arg);
             }
-            return "! unknown command '" + verb + "' (show, tap, long, type, pick, answer, back, size, sleep, resume, net, camera, scan, quit)";
+            return "! unknown command '" + verb + "' (show, tap, long, type, pick, answer, back, size, sleep, resume, net, camera, gps, scan, quit)";
         }
 
         // The scanner page on screen sees the QR code in the image.

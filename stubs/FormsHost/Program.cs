@@ -36,7 +36,7 @@ namespace FormsHost
                         break;
                 }
             }
-            IDisposable backend = null;
+            WpServer.Server backend = null;
             if (backendPort > 0)
             {
                 var started = WpServer.Server.Start(backendPort, Path.Combine(data, "server"));
@@ -50,6 +50,8 @@ namespace FormsHost
                 Environment.Exit(2);
             }
             var phone = new Phone();
+            if (backend != null)
+                backend.Offline = () => !phone.Online;
             phone.SetNet(net);
             phone.Start(server, data);
             Console.WriteLine(phone.Screen());

@@ -22,6 +22,10 @@ namespace WpServer
         public int FtpPort { get; private set; }
         public string DataDir { get; private set; }
 
+        // Whether the app's phone has no network now (FormsHost's `net none`): its HTTP requests and
+        // FTP commands are then cut off, as they fail on a phone without network.
+        public Func<bool> Offline = () => false;
+
         public static Server Start(int port, string dataDir)
         {
             return StartAsync(port, dataDir).GetAwaiter().GetResult();
@@ -37,6 +41,13 @@ namespace WpServer
             builder.Services.AddSingleton<IHostLifetime, NoSignals>();
             builder.WebHost.UseUrls(server.Url);
             server.web = builder.Build();
+            server.web.Use((context, next) =>
+            {
+                if (!server.Offline())
+                    return next(context);
+                context.Abort();
+                return Task.CompletedTask;
+            });
             server.web.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(store.WebRoot), ServeUnknownFileTypes = true });
             Api.Map(server.web, store);
             Pages.Map(server.web, store);
@@ -44,7 +55,7 @@ namespace WpServer
 
             server.ftp = new Ftp();
             var ftpLogin = store.Db["ftp"];
-            await server.ftp.StartAsync(store.FtpRoot, server.FtpPort, (string)ftpLogin["user"], (string)ftpLogin["password"]);
+            await server.ftp.StartAsync(store.FtpRoot, server.FtpPort, (string)ftpLogin["user"], (string)ftpLogin["password"], () => server.Offline());
             return server;
         }
 

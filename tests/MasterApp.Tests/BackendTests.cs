@@ -37,10 +37,12 @@ namespace MasterApp.Tests
 
         public string Dir => dir;
 
-        // FormsHost's phone started on this backend, its data in Dir/name.
+        // FormsHost's phone started on this backend, its data in Dir/name; while the phone is offline,
+        // the backend cuts its connections off.
         public FormsHost.Phone StartPhone(string name)
         {
             var phone = new FormsHost.Phone();
+            Server.Offline = () => !phone.Online;
             phone.Start(Server.Url, Path.Combine(dir, name));
             return phone;
         }

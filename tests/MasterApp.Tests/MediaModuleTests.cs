@@ -29,8 +29,7 @@ namespace MasterApp.Tests
         // anna logged in, on page "Medien"; files: the phone's module folders, a result to start from.
         FormsHost.Phone OpenMediaPage(string dir, string result = null)
         {
-            var phone = new FormsHost.Phone();
-            phone.Start(backend.Server.Url, dir);
+            var phone = backend.StartPhone(Path.GetFileName(dir));
             MessagingCenter.Subscribe<object, MessagingModel>(this, "DisplayOverlay", (s, m) => overlayTexts.AddRange(m.text?.Take(1) ?? new string[0]));
             // The second answer: her account was on an earlier phone.
             foreach (var command in new[] { "tap Settings", "type Username anna", "type Password anna-pass-1", "tap SaveButton", "answer OK", "answer OK", "tap Home", "tap MOLA" })
