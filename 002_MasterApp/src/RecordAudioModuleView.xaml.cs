@@ -657,7 +657,7 @@ namespace MasterApp
             RestService rs = new RestService();
             MessagingCenter.Send<object, MessagingModel>(this, "DisplayOverlay", new MessagingModel(new bool[] { true, true }, new string[] { actualUploadIndex.ToString() + "/" + totalUploads.ToString() }, new long[0], new double[0]));
             // The server returns the target path and final URL for this file; with no answer
-            // nothing is uploaded and the overlay stays as it is.
+            // nothing is uploaded and the overlay is taken down.
             FileModel file = await rs.getUploadImagePath(resultModel.id, actualFileName);
 
             if (file != null)
@@ -699,6 +699,10 @@ namespace MasterApp
                 // FileTransferComplete and FileTransferProgress messages subscribed above.
                 Network n = new Network(Constants.FTP_SSL);
                 n.uploadFileAsync(actualPath, file.path);
+            }
+            else
+            {
+                MessagingCenter.Send<object, MessagingModel>(this, "DisplayOverlay", new MessagingModel(new bool[] { false, true }, new string[] { }, new long[0], new double[0]));
             }
         }
 

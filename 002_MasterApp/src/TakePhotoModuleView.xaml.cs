@@ -577,7 +577,7 @@ namespace MasterApp
             MessagingCenter.Send<object, MessagingModel>(this, "DisplayOverlay", new MessagingModel(new bool[] { true, true }, new string[] { actualUploadIndex + "/" + totalUploads }, new long[0], new double[0]));
 
             // If the server gives no upload path nothing is subscribed and the chain does not go
-            // on, so uploadComplete is not reached for this run.
+            // on, so uploadComplete is not reached for this run, and the overlay is taken down.
             FileModel file = await rs.getUploadImagePath(resultModel.id, actualFileName);
 
             if (file != null)
@@ -616,6 +616,10 @@ namespace MasterApp
 
                 Network n = new Network(Constants.FTP_SSL);
                 n.uploadFileAsync(this.actualPath, file.path);
+            }
+            else
+            {
+                MessagingCenter.Send<object, MessagingModel>(this, "DisplayOverlay", new MessagingModel(new bool[] { false, true }, new string[] { }, new long[0], new double[0]));
             }
         }
 

@@ -613,6 +613,10 @@ namespace MasterApp
 				// FileTransferProgress and FileTransferComplete messages.
 				Ftp.uploadFileAsync(actualPath, file.path);
 			}
+			else
+			{
+				MessagingCenter.Send<object, MessagingModel>(this, "DisplayOverlay", new MessagingModel(new[] { false, true }));
+			}
 		}
 
 		/// <summary>

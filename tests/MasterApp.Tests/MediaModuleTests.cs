@@ -138,6 +138,21 @@ namespace MasterApp.Tests
             Assert.Contains("alert: Upload | Es sind bereits alle Daten hochgeladen.", phone.Execute("tap Neue Bilder hochladen"));
         }
 
+        // Offline the backend gives no upload path: the upload stops with its overlay taken down.
+        [Fact]
+        public void An_upload_that_fails_offline_takes_its_overlay_down()
+        {
+            string dir = Path.Combine(backend.Dir, "offline");
+            var urls = new List<URLModel> { new URLModel { url = "101-1014-1.jpg", location = new PositionModel { time = "0" } } };
+            var phone = OpenMediaPage(dir, JsonConvert.SerializeObject(new ResultModel { id = 41, sid = 101, result = { new ResultElementModel { mid = 1014, l_urls = urls } } }));
+            File.WriteAllText(Path.Combine(dir, "files", "photos", urls[0].url), "a");
+
+            phone.Execute("net none");
+            string screen = phone.Execute("tap Neue Bilder hochladen");
+            phone.Execute("net wifi");
+            Assert.DoesNotContain("progressbar_label", screen);
+        }
+
         [Fact]
         public void Deleting_a_capture_removes_its_file_and_its_result_entry()
         {
