@@ -547,6 +547,7 @@ namespace MasterApp
                 moduleProps.updatedTimestamp = time;
                 // A fresh download resets viewed, so the item shows as downloaded and not read.
                 moduleProps.viewed = false;
+                newUpdate = false;
                 saveProps();
 
 

@@ -67,6 +67,17 @@ namespace MasterApp.Tests
             Assert.Equal(new[] { pdf }, Directory.GetFiles(files));
         }
 
+        // An update on the phone (an older copy): once downloaded again, a tap marks it read.
+        [Fact]
+        public void A_reloaded_update_is_marked_read_when_opened()
+        {
+            var phone = StartPhone("update", files => File.Copy(ServerFile("sicherheitshandbuch.pdf"), Path.Combine(files, "files", "101-1010-sicherheitshandbuch.pdf")));
+            Assert.Equal("update.png", Status(phone.Execute("tap Praxis"))[0]);
+            phone.Execute("long Sicherheitshandbuch");
+            phone.Execute("answer " + AppResource.Reload);
+            Assert.Equal("read.png", Status(phone.Execute("tap Sicherheitshandbuch"))[0]);
+        }
+
         // "Load all data" with every file on the phone and up to date except what the case does to
         // the video (1012): a queued file is downloaded with "i/n" in the overlay, none gives the notice.
         [Theory]
