@@ -66,15 +66,21 @@ namespace MasterApp.Tests
             Assert.False(AppProperties.UserIsAdmin || AppProperties.UserDoesNotLogout);
         }
 
-        [Fact]
-        public void Logged_in_on_another_device_warns_abort_stops_and_ok_goes_on()
+        // anna logged in on another device, then this phone started.
+        static FormsHost.Phone StartWithAnnaOnAnotherDevice(BackendFixture backend)
         {
-            using var backend = new BackendFixture();
             AppProperties.UserName = "anna";
             AppProperties.UserPassword = "anna-pass-1";
             AppProperties.DeviceID = "other-device";
             Assert.True(new RestService().userLogin().Result);
-            var phone = Start(backend);
+            return Start(backend);
+        }
+
+        [Fact]
+        public void Logged_in_on_another_device_warns_abort_stops_and_ok_goes_on()
+        {
+            using var backend = new BackendFixture();
+            var phone = StartWithAnnaOnAnotherDevice(backend);
             string warning = Alert(AppResource.Login, AppResource.Already_LoggedIn_Warning);
 
             Assert.Contains(warning, Save(phone, "anna", "anna-pass-1"));
@@ -90,11 +96,7 @@ namespace MasterApp.Tests
         public void After_an_admin_login_the_next_user_still_gets_the_other_device_warning()
         {
             using var backend = new BackendFixture();
-            AppProperties.UserName = "anna";
-            AppProperties.UserPassword = "anna-pass-1";
-            AppProperties.DeviceID = "other-device";
-            Assert.True(new RestService().userLogin().Result);
-            var phone = Start(backend);
+            var phone = StartWithAnnaOnAnotherDevice(backend);
             Save(phone, "admin", "admin-pass-1");
             phone.Execute("answer " + AppResource.OK);
 
