@@ -47,6 +47,16 @@ namespace MasterApp.Tests
             return phone;
         }
 
+        // The phone with anna logged in (a second answer: her account was on an earlier phone), on
+        // the home page.
+        public FormsHost.Phone StartPhoneAsAnna(string name)
+        {
+            var phone = StartPhone(name);
+            foreach (var command in new[] { "tap Settings", "type Username anna", "type Password anna-pass-1", "tap SaveButton", "answer OK", "answer OK", "tap Home" })
+                phone.Execute(command);
+            return phone;
+        }
+
         // The server's copy of a file of its web site.
         public string ServerFile(string webPath) => Path.Combine(Server.DataDir, "ftp", "html", "wordpress", webPath);
 

@@ -52,15 +52,6 @@ namespace MasterApp.Tests
             Assert.Contains("label moduleTitle: Prüfablauf", opened);
         }
 
-        // anna logged in, on the home page.
-        FormsHost.Phone AnnaAtHome(string name)
-        {
-            var phone = backend.StartPhone(name);
-            foreach (var command in new[] { "tap Settings", "type Username anna", "type Password anna-pass-1", "tap SaveButton", "answer OK", "answer OK", "tap Home" })
-                phone.Execute(command);
-            return phone;
-        }
-
         string Scan(FormsHost.Phone phone, string code)
         {
             phone.Execute("tap " + AppResource.Quick_Scan);
@@ -70,7 +61,7 @@ namespace MasterApp.Tests
         [Fact]
         public void A_refused_code_after_an_opened_course_shows_the_password_message_without_the_old_title()
         {
-            var phone = AnnaAtHome("refused-after-opened");
+            var phone = backend.StartPhoneAsAnna("refused-after-opened");
             Scan(phone, "appconnect://module?sid=101&mid=1001");
             phone.Execute("back");
 
@@ -83,7 +74,7 @@ namespace MasterApp.Tests
         [Fact]
         public void Back_from_a_course_opened_by_a_code_shows_the_users_courses()
         {
-            var phone = AnnaAtHome("back-after-code");
+            var phone = backend.StartPhoneAsAnna("back-after-code");
             Scan(phone, "appconnect://module?sid=101&mid=1001");
 
             string list = phone.Execute("back");

@@ -24,8 +24,8 @@ namespace MasterApp.Tests
         // on the survey list of a wide screen.
         FormsHost.Phone StartPhone(string name)
         {
-            var phone = backend.StartPhone(name);
-            foreach (var command in new[] { "tap Settings", "type Username anna", "type Password anna-pass-1", "tap SaveButton", "answer OK", "answer OK", "tap Home", "size 1024 768", "tap MOLA" })
+            var phone = backend.StartPhoneAsAnna(name);
+            foreach (var command in new[] { "size 1024 768", "tap MOLA" })
                 phone.Execute(command);
             return phone;
         }
