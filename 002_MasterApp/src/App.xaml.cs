@@ -144,9 +144,9 @@ namespace MasterApp
                 // Reset while online, so the next outage hints at once.
                 SettingsLocal.Default.networkHintCount = 0;
                 var connectTypes = CrossConnectivity.Current.ConnectionTypes;
-                // Slow means no WiFi, or a Desktop connection type present.
+                // Slow means neither WiFi nor a Desktop connection type present.
                 if (!connectTypes.Contains(ConnectionType.WiFi)
-                    || connectTypes.Contains(ConnectionType.Desktop)
+                    && !connectTypes.Contains(ConnectionType.Desktop)
 				   )
 				{
                     if ((SettingsLocal.Default.networkSlowCount > Constants.slowCountGap ||

@@ -33,8 +33,8 @@ namespace MasterApp
 		}
 
 		public void setLayout(double width) {
-			// Only shrinks, never restores: once the page height is under 680, the 46-unit bar
-			// with 18-unit icons stays even if a later orientation change makes the page taller.
+			// Under a page height of 680 the bar is 46 units high with 18-unit icons; a taller
+			// page gets the XAML sizes back.
 			if(Application.Current.MainPage.Height < 680) {
 				container.HeightRequest = 46;
 
@@ -50,6 +50,14 @@ namespace MasterApp
 				img_4.WidthRequest = 18;
 				img_4.HeightRequest = 18;
 				img_4.Margin = new Thickness(0, 8, 0, 0);
+			}
+			else {
+				container.HeightRequest = 66;
+				foreach (var img in new[] { img_1, img_2, img_3, img_4 }) {
+					img.WidthRequest = 26;
+					img.HeightRequest = 26;
+					img.Margin = new Thickness(0, 12, 0, 0);
+				}
 			}
 		}
 	}

@@ -382,10 +382,9 @@ namespace MasterApp
 				if (s.ToString() != "surveyPages")
 				{
 					SettingsLocal.Default.networkHintCount = 0;
-					// A connection without Wi-Fi, or one that reports Desktop, is treated as
-					// possibly slow. The counter resets to 1 only when the prompt is actually
-					// shown.
-					if ( (!cts.Contains(ConnectionType.WiFi)) || (cts.Contains(ConnectionType.Desktop)) )
+					// A connection with neither Wi-Fi nor Desktop is treated as possibly slow. The
+					// counter resets to 1 only when the prompt is actually shown.
+					if ( (!cts.Contains(ConnectionType.WiFi)) && (!cts.Contains(ConnectionType.Desktop)) )
 					{
 						if ((SettingsLocal.Default.networkSlowCount > Constants.slowCountGap) || (SettingsLocal.Default.networkSlowCount == 0))
 						{

@@ -224,7 +224,7 @@ namespace MasterApp
 						subCategory2_Picker.IsEnabled = true;
 					}
 
-					if (SettingsLocal.Default.actualSubCategory == Resources.AppResource.All || SettingsLocal.Default.actualSubCategory == "Titel") {
+					if (SettingsLocal.Default.actualSubCategory1 == Resources.AppResource.All || SettingsLocal.Default.actualSubCategory1 == "Titel") {
 
 						if (!ConstantsCommon.alwaysShowAllFiters) {
 							subCategory2_Picker.IsEnabled = false;

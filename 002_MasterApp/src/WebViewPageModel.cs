@@ -166,8 +166,10 @@ namespace MasterApp
                     Navigated(sender, e);
                 };
 
+                // The page and its buttons are reused: their handlers are attached only once.
+                bool handlersSet = backButton != null;
                 backButton = page.FindByName<Button>("backButton");
-                if (backButton != null)
+                if (backButton != null && !handlersSet)
                 {
                     backButton.Clicked += (object sender, EventArgs e) =>
                     {
@@ -190,6 +192,7 @@ namespace MasterApp
                 if (forwardButton != null)
                 {
                     forwardButton.IsEnabled = false;
+                    forwardButton.Clicked -= Forward;
                     forwardButton.Clicked += Forward;
                 }
             }

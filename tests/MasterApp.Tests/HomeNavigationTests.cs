@@ -1,4 +1,6 @@
 using System.Globalization;
+using Plugin.Connectivity;
+using Plugin.Connectivity.Abstractions;
 using Plugin.Multilingual;
 using Xunit;
 
@@ -84,6 +86,32 @@ namespace MasterApp.Tests
                 string home = phone.Execute("back");
                 Assert.StartsWith("== MasterAppPage ==", home);
                 Assert.DoesNotContain("\nbusy\n", home);
+            }
+        }
+
+        [Fact]
+        public void A_module_web_view_opened_after_a_menu_web_view_goes_back_to_its_course()
+        {
+            var phone = backend.StartPhoneAsAnna("webviews");
+            foreach (var command in new[] { "size 1280 800", "tap videoportal_icon_144.png", "tap closeButton", "tap MOLA", "tap Grundkurs Elektrik", "tap Praxis", "tap Lernmodul", "tap Lernmodul" })
+                phone.Execute(command);
+
+            Assert.StartsWith("== SurvPage", phone.Execute("tap backButton"));
+        }
+
+        [Fact]
+        public void A_desktop_connection_is_not_hinted_as_slow()
+        {
+            var phone = backend.StartPhone("desktop");
+            CrossConnectivity.SetConnectionTypes(ConnectionType.Desktop);
+            try
+            {
+                foreach (var command in new[] { "tap Settings", "back", "tap Settings" })
+                    Assert.DoesNotContain("\nsheet: ", phone.Execute(command));
+            }
+            finally
+            {
+                phone.SetNet("wifi");
             }
         }
     }
