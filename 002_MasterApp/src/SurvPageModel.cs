@@ -490,12 +490,14 @@ namespace MasterApp
 
             MessagingCenter.Send<object, MessagingModel>(this, "DisplayOverlay", new MessagingModel(new bool[] { true, false })); // Activity
 
+            // Also needed offline: the course start date is sent whenever there is connectivity.
+            if (rs == null)
+            {
+                rs = new RestService();
+            }
+
             if (Network.hasConnectivity() && !SettingsLocal.Default.globalOfflineMode)
             {
-                if (rs == null)
-                {
-                    rs = new RestService();
-                }
                 // This replaces the survey passed to Init, so values the fetch does not return are
                 // lost.
                 survey = await rs.getSurveyByID(id, survey.isDemoModel);
@@ -902,8 +904,8 @@ namespace MasterApp
         }
 
         /// <summary>
-        /// Rebuilds the icons for actualSection. It returns false for a section with no pages,
-        /// which on first load stops createPages from running.
+        /// Rebuilds the icons for actualSection. A section with no pages gets none and the load
+        /// goes on, so the pages are still built.
         /// </summary>
         public bool createPageIcons()
         {
@@ -914,7 +916,7 @@ namespace MasterApp
 
             if (sectionPageArray[actualSection].Length == 0)
             {
-                return false;
+                return true;
             }
 
             pageIconsView = new SurveyPageIconsView(sectionPageArray[actualSection], survey.id);
@@ -936,7 +938,8 @@ namespace MasterApp
 
         public void setPageBorder(int page)
         {
-            pageIconsView.setBorder(page);
+            // No icons view yet when the first section has no pages.
+            pageIconsView?.setBorder(page);
         }
 
         /// <summary>

@@ -36,6 +36,18 @@ namespace MasterApp.Tests
         public void Opening_a_survey_shows_its_sections_the_icons_and_modules_of_its_first_page_without_hidden_ones()
         {
             var phone = StartPhone("open");
+            // First its stored copy with a first section without pages, offline: the pages are built all the same.
+            var stored = new RestService().getSurveyByID(101, false).Result;
+            stored.page_sections = new[] { 1, 1, 1, 1, 1 };
+            new FileHelpers().saveSurveyToFile(stored);
+            phone.Execute("net none");
+            var screens = new[] { "tap Grundkurs Elektrik", "type autoComplete Name", "tap searchButton", "tap Praxis", "tap seite-2.png" }.Select(phone.Execute).ToArray();
+            phone.Execute("net wifi");
+            Assert.All(screens, s => Assert.StartsWith("== SurvPage ==", s));
+            Assert.DoesNotContain("busy", screens[0]);
+            Assert.Contains("label moduleTitle: Ihr Name", screens[2]);
+            Assert.Contains("label moduleTitle: Spannung", screens[4]);
+            phone.Execute("back");
 
             var screen = phone.Execute("tap Grundkurs Elektrik");
 
@@ -141,6 +153,7 @@ namespace MasterApp.Tests
         [InlineData("phone", 1, "Woche 1")]
         [InlineData("phone", 3, "Woche 1|Woche 2")]
         [InlineData("backend", 3 * 1440, "Woche 1|Woche 2|Woche 3")]
+        [InlineData("offline", 3 * 1440, "Woche 1|Woche 2|Woche 3")]
         public void A_timed_section_is_shown_and_searched_only_after_its_release_time_from_the_course_start(string keptOn, int minutesAgo, string released)
         {
             var phone = StartPhone("timing-" + keptOn + minutesAgo);
@@ -149,8 +162,16 @@ namespace MasterApp.Tests
                 AppProperties.CourseTimings = JsonConvert.SerializeObject(new List<SurveyTimingModel> { start });
             else
                 new RestService().setSurveyStartDate(start, true).Wait();
+            // offline: the course stored on the phone, opened first in offline mode on a mobile network.
+            if (keptOn == "offline")
+            {
+                new FileHelpers().saveSurveyToFile(new RestService().getSurveyByID(102, false).Result);
+                foreach (var command in new[] { "net cellular", "tap Home", "answer Yes", "tap MOLA" })
+                    phone.Execute(command);
+            }
 
             var screen = phone.Execute("tap Brandschutz im Betrieb");
+            phone.Execute("net wifi");
 
             Assert.Equal(released.Split('|').Select(s => "label Title: " + s), Lines(screen, "label Title: "));
             Assert.Equal(released.Contains("Woche 3"), phone.Execute("type autoComplete Sammel").Contains("suggestion: Sammelplatz"));
