@@ -648,6 +648,7 @@ namespace MasterApp
 
                 SurveyTimingModel startDateTimingModel = await rs.setSurveyStartDate(timing, true);
                 survey.timing_start_date = DateTime.Parse(startDateTimingModel.start_date, new System.Globalization.CultureInfo("de-DE"));
+                timing.start_date = survey.timing_start_date.ToString("g", new System.Globalization.CultureInfo("de-DE"));
 
                 string actualTimings = AppProperties.CourseTimings;
                 if (actualTimings != string.Empty)
@@ -1297,13 +1298,14 @@ namespace MasterApp
 
         /// <summary>
         /// Deletes every present course file, page by page. The loop stops when abortFileTransfer
-        /// is set, and this method does not clear that flag.
+        /// is set; the flag is cleared first, so an earlier aborted download does not stop it.
         /// </summary>
         public async void deleteAllFiles()
         {
             createAllModulesAndModuleViews();
             ModuleModel[] moduleArray = allFileModules.ToArray();
             View[] moduleViewaArray = allFileModuleViews.ToArray();
+            abortFileTransfer = false;
 
             for (int i = 0; i < moduleArray.Length; i++)
             {
@@ -1430,7 +1432,6 @@ namespace MasterApp
             currentDownloadView = null;
 
             int num_icons = 0;
-            int num_pages = sectionPageArray.Length;
 
             foreach (PageModel[] pageArray in sectionPageArray)
             {
@@ -1438,18 +1439,20 @@ namespace MasterApp
             }
             
             progressBar.Progress = 0;
-            progressLabel.Text = AppResource.Icon + " 0 / " + num_pages;
+            progressLabel.Text = AppResource.Icon + " 0 / " + num_icons;
             progressBar.IsVisible = true;
             progressLabel.IsVisible = true;
             overlay.IsVisible = true;
 
+            int icons_done = 0;
             for (int i = 0; i < sectionPageArray.Length; i++)
             {
-                progressLabel.Text = AppResource.Icon + "s " + i + " / " + num_pages;
-                double perc = i / ((double)num_icons);
+                progressLabel.Text = AppResource.Icon + "s " + icons_done + " / " + num_icons;
+                double perc = icons_done / ((double)num_icons);
                 progressBar.Progress = perc;
                 SurveyPageIconsView sectionPageIconsView = new SurveyPageIconsView(sectionPageArray[i], survey.id);
                 await sectionPageIconsView.createPageIconsAsync();
+                icons_done += sectionPageArray[i].Length;
             }
 
             overlay.IsVisible = false;
