@@ -79,6 +79,10 @@ namespace MasterApp
 
 			//load Results
 			ResultModel res = fh.loadResultFromFile(model.sid); //load
+			if (res == null)
+			{
+				res = new ResultModel { sid = model.sid };
+			}
 
 			//check if already a result DB
 			ResultElementModel rem = fh.getResultModelWithMID(model.id, res.result);

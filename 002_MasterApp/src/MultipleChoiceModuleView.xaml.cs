@@ -127,6 +127,9 @@ public partial class MultipleChoiceModuleView : ContentView
 							bool isNew = false;
 
 							rm = fh.loadResultFromFile(model.sid);
+							if (rm == null) {
+								rm = new ResultModel { sid = model.sid };
+							}
 							rem = fh.getResultModelWithMID (model.id, rm.result);
 							if (rem == null) {
 								isNew = true;

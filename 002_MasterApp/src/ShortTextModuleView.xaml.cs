@@ -72,6 +72,10 @@ namespace MasterApp
             // Reloads the file rather than reusing the constructor's copy, so answers saved by
             // other modules since then are kept.
             ResultModel cModel = fh.loadResultFromFile(model.sid);
+            if (cModel == null)
+            {
+                cModel = new ResultModel { sid = model.sid };
+            }
 
             ResultElementModel rem = fh.getResultModelWithMID(model.id, cModel.result);
 

@@ -110,6 +110,10 @@ namespace MasterApp
                         // The result is reloaded so that answers saved by other modules since this
                         // view was built are kept.
                         rm = fh.loadResultFromFile(model.sid);
+                        if (rm == null)
+                        {
+                            rm = new ResultModel { sid = model.sid };
+                        }
                         rem = fh.getResultModelWithMID(model.id, rm.result);
                         if(rem == null)
                         {

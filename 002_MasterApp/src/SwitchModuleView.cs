@@ -85,6 +85,10 @@ namespace MasterApp
             // Reloads the file on every toggle so answers saved by other modules of the same
             // survey are kept.
             ResultModel todoResult = fh.loadResultFromFile(model.sid);
+            if (todoResult == null)
+            {
+                todoResult = new ResultModel { sid = model.sid };
+            }
             ResultElementModel resultElement = fh.getResultModelWithMID(model.id, todoResult.result);
 
             bool isNew = false;

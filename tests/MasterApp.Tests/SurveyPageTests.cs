@@ -61,6 +61,13 @@ namespace MasterApp.Tests
         [InlineData("type textInput Max;tap 230 V;tap 230 V;tap Kupfer", "", "1", "Kupfer", false)]
         [InlineData("type textInput Max;tap 400 V;tap Kupfer;tap Gummi;tap Aluminium", "3", "1|2|3", "Kupfer|Gummi|Aluminium", false)]
         [InlineData("type textInput Max;tap 110 V;tap Kupfer;tap Kupfer", "1", "", "", false)]
+        // Offline with the result file gone once the page is shown: the first answer (text, long text,
+        // single, multiple choice, switch) starts the file.
+        [InlineData("net none;type textInput Max;type textInput#2 Viel;tap 230 V;tap Kupfer", "2", "1", "Kupfer", true)]
+        [InlineData("net none;type textInput#2 Viel;tap 400 V;tap Gummi", "3", "2", "Gummi", false)]
+        [InlineData("net none;tap 110 V;type textInput#2 Viel;tap Glas", "1", "4", "Glas", false)]
+        [InlineData("net none;tap Aluminium;type textInput#2 Viel;tap 230 V", "2", "3", "Aluminium", false)]
+        [InlineData("net none;tap seite-1.png;tap switchToggle;tap seite-2.png;type textInput#2 Viel;tap 230 V;tap Kupfer", "2", "1", "Kupfer", false)]
         public void Answers_are_stored_in_the_result_file_shown_again_and_decide_the_page_completion(string commands, string single, string multiple, string multipleTexts, bool complete)
         {
             string name = "answers-" + Guid.NewGuid().ToString("N");
@@ -69,10 +76,14 @@ namespace MasterApp.Tests
             File.WriteAllText(resultFile, "{\"sid\":101,\"result\":[{\"mid\":1006,\"value\":\"Viel\"}]}");
             phone.Execute("tap Grundkurs Elektrik");
             phone.Execute("tap seite-2.png");
+            if (commands.StartsWith("net none"))
+                File.Delete(resultFile);
 
-            foreach (var command in commands.Split(';'))
-                phone.Execute(command);
+            var refused = commands.Split(';').Where(command => phone.Execute(command).StartsWith("!")).ToArray();
+            phone.Execute("net wifi");
+            Assert.Empty(refused);
 
+            Assert.Equal(101, JsonConvert.DeserializeObject<ResultModel>(File.ReadAllText(resultFile))!.sid);
             Func<int, ResultElementModel> stored = mid => JsonConvert.DeserializeObject<ResultModel>(File.ReadAllText(resultFile))!.result.Single(r => r.mid == mid);
             Assert.Equal(single, stored(1007).value);
             Assert.Equal(multiple, stored(1008).value);
