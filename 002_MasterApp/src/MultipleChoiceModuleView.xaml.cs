@@ -73,10 +73,9 @@ public partial class MultipleChoiceModuleView : ContentView
 				foreach(ElementsModel em in model.elements) {
 					try {
 						bool contains = false;
-						// Stored answers are matched on the raw option text, but labels show the
-						// text with '|' replaced by ':', so an option containing '|' is never
-						// shown as preselected.
-						if (valuesSet != null && Array.IndexOf (valuesSet, em.text) > -1) {
+						// Stored answers are the label texts, with '|' replaced by ':', so they are
+						// matched on the option text in that form.
+						if (valuesSet != null && Array.IndexOf (valuesSet, em.text.Replace('|',':')) > -1) {
 							contains = true;
 						}
 
@@ -138,10 +137,11 @@ public partial class MultipleChoiceModuleView : ContentView
 
 							valuesSet = null;
 							string[] valuesSetEid = null;
-							if (rem != null && rem.value != null) {
+							// A cleared selection is stored as "", which holds no answer.
+							if (rem != null && !String.IsNullOrEmpty(rem.value)) {
 								valuesSetEid = rem.value.Split('|');
 							}
-							if (rem != null && rem.value_text != null) {
+							if (rem != null && !String.IsNullOrEmpty(rem.value_text)) {
 								valuesSet = rem.value_text.Split('|');
 							}
 
@@ -198,6 +198,7 @@ public partial class MultipleChoiceModuleView : ContentView
 							} else {
 								valuesSet = new string[] {ll.Text};
 								valuesSetEid = new string[] {model.elements.Find(em1 => em1.text.Replace('|', ':') == ll.Text).id.ToString()};
+								setIsChanged = true;
 							}
 
 							rem.value_text = String.Join ("|", valuesSet);

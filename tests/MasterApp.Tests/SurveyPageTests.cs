@@ -61,6 +61,7 @@ namespace MasterApp.Tests
         [InlineData("type textInput Max;tap 230 V;tap 230 V;tap Kupfer", "", "1", "Kupfer", false)]
         [InlineData("type textInput Max;tap 400 V;tap Kupfer;tap Gummi;tap Aluminium", "3", "1|2|3", "Kupfer|Gummi|Aluminium", false)]
         [InlineData("type textInput Max;tap 110 V;tap Kupfer;tap Kupfer", "1", "", "", false)]
+        [InlineData("type textInput Max;tap 110 V;tap Kupfer;tap Kupfer;tap Gummi", "1", "2", "Gummi", true)]
         // Offline with the result file gone once the page is shown: the first answer (text, long text,
         // single, multiple choice, switch) starts the file.
         [InlineData("net none;type textInput Max;type textInput#2 Viel;tap 230 V;tap Kupfer", "2", "1", "Kupfer", true)]
