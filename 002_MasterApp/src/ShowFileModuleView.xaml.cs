@@ -311,7 +311,7 @@ namespace MasterApp
             catch (Exception ex)
             {
                 
-
+                return false;
             }
 
 

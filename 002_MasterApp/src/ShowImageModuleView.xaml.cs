@@ -155,7 +155,7 @@ namespace MasterApp
                 // file is deleted and fetched once more.
                 loadImage();
                 exists = true;
-            });
+            }, network);
 
             network.downloadFile(m, false);
         }
