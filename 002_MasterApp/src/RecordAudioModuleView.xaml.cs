@@ -95,7 +95,13 @@ namespace MasterApp
 
                         case "Hochladen":
                             resultModel   = fh.loadResultFromFile(model.sid);
-                            resultElementModel = fh.getResultModelWithMID(model.id, resultModel.result);
+                            resultElementModel = fh.getResultModelWithMID(model.id, resultModel?.result);
+
+                            // With no result stored for this module there is nothing to upload.
+                            if (resultElementModel == null)
+                            {
+                                break;
+                            }
 
                             // A single upload is shown as "1/1" in the overlay; uploadFile(true)
                             // finishes with uploadComplete instead of moving on to the next file.
@@ -116,7 +122,7 @@ namespace MasterApp
         public async Task deleteFile(string path, string filename)
         {
             await fh.deleteFile(path);
-            await fh.removeFileFromResult(filename, "photo", model);
+            await fh.removeFileFromResult(filename, "audio", model);
 
             fromChangeFile = true;
             reloadData();
@@ -124,7 +130,7 @@ namespace MasterApp
 
         public async void deleteFile(object sender, EventArgs e)
         {
-            string filename = actualURL.url;
+            string filename = actualURL?.url ?? "";
             string targetFolder = DependencyService.Get<ISpecific>().GetLocalDirectoryPath("audio");
             string targetFile = Path.Combine(targetFolder, filename);
 
@@ -136,6 +142,7 @@ namespace MasterApp
                 fileName.Text = "";
 
                 fromChangeFile = true;
+                reloadData();
             }
         }
 
@@ -385,10 +392,8 @@ namespace MasterApp
             }
 
             var targetFolder = DependencyService.Get<ISpecific>().GetLocalDirectoryPath("audio");
-            // Name is "sid-id-timestamp.ext", e.g. "5-12-240131023015.mp3". The "hh" field is a 12
-            // hour clock, so two recordings twelve hours apart in the same second would get the
-            // same name.
-            string filename = String.Format("{0}-{1}-{2}.{3}", model.sid, model.id, DateTime.Now.ToString("yyMMddhhmmss"), media.getFileExtAudio());
+            // Name is "sid-id-timestamp.ext", e.g. "5-12-240131143015.mp3", with a 24 hour clock.
+            string filename = String.Format("{0}-{1}-{2}.{3}", model.sid, model.id, DateTime.Now.ToString("yyMMddHHmmss"), media.getFileExtAudio());
             string filePath = Path.Combine(targetFolder, filename);
 
             media.initAudioRecordAsync(filePath);
@@ -437,7 +442,7 @@ namespace MasterApp
         public void showMore(object sender, EventArgs e)
         {
             ResultModel resultModel = fh.loadResultFromFile(model.sid);
-            ResultElementModel resultElementModel = fh.getResultModelWithMID(model.id, resultModel.result);
+            ResultElementModel resultElementModel = fh.getResultModelWithMID(model.id, resultModel?.result);
 
             bool noFiles = false;
             if (resultElementModel == null)
@@ -471,7 +476,7 @@ namespace MasterApp
                 {
                     URLModel u = (URLModel)e2.Current;
 
-                    fileList[index] = u.location.time.ToString();
+                    fileList[index] = u.location.time ?? "xx-xx";
                     index++;
                 }
             }
@@ -627,6 +632,7 @@ namespace MasterApp
             // Finds the entry whose file name equals the last part of actualPath; gotIndex becomes
             // that entry's position in l_urls. If nothing matches, gotIndex still holds the last
             // position, so the actualFileName check below is what tells a match apart.
+            actualFileName = "";
             foreach (URLModel url in resultElementModel.l_urls)
             {
                 gotIndex++;
@@ -647,7 +653,7 @@ namespace MasterApp
                 {
                     continueUpload();
                 }
-                else return;
+                return;
             }
 
             // From here on actualURLIndex points at the entry being sent, which the completion
@@ -657,7 +663,8 @@ namespace MasterApp
             RestService rs = new RestService();
             MessagingCenter.Send<object, MessagingModel>(this, "DisplayOverlay", new MessagingModel(new bool[] { true, true }, new string[] { actualUploadIndex.ToString() + "/" + totalUploads.ToString() }, new long[0], new double[0]));
             // The server returns the target path and final URL for this file; with no answer
-            // nothing is uploaded and the overlay is taken down.
+            // nothing is uploaded, the overlay is taken down and the run goes on as after an
+            // upload, the entry staying not uploaded.
             FileModel file = await rs.getUploadImagePath(resultModel.id, actualFileName);
 
             if (file != null)
@@ -703,6 +710,15 @@ namespace MasterApp
             else
             {
                 MessagingCenter.Send<object, MessagingModel>(this, "DisplayOverlay", new MessagingModel(new bool[] { false, true }, new string[] { }, new long[0], new double[0]));
+
+                if (!single)
+                {
+                    continueUpload();
+                }
+                else
+                {
+                    uploadComplete();
+                }
             }
         }
 

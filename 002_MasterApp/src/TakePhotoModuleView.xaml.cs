@@ -101,7 +101,12 @@ namespace MasterApp
                         // single so that finishing does not walk on to the other URLs.
                         case "Hochladen":
                             resultModel = fh.loadResultFromFile(model.sid);
-                            resultElementModel = fh.getResultModelWithMID(model.id, resultModel.result);
+                            resultElementModel = fh.getResultModelWithMID(model.id, resultModel?.result);
+                            // With no result stored for this module there is nothing to upload.
+                            if (resultElementModel == null)
+                            {
+                                break;
+                            }
                             actualUploadIndex = 1;
                             totalUploads = 1;
                             uploadFile(true);
@@ -128,7 +133,7 @@ namespace MasterApp
 
         public async void deleteFile(object sender, EventArgs e)
         {
-            string folderPath = this.actualURL.url;
+            string folderPath = this.actualURL?.url ?? "";
             var specific = DependencyService.Get<ISpecific>();
             string dirPath = specific.GetLocalDirectoryPictures();
 
@@ -140,6 +145,7 @@ namespace MasterApp
                 await fh.removeFileFromResult(fileName.Text, "photo", model);
                 fileName.Text = "";
                 fromChangeFile = true;           
+                reloadData();
             }
         }
 
@@ -329,12 +335,11 @@ namespace MasterApp
                 return;
             }
 
-            // The name joins survey id, module id and a 12-hour "hh" timestamp, so two shots at
-            // the same minute and second in the morning and evening give the same name.
+            // The name joins survey id, module id and a 24-hour "HH" timestamp.
             var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
             {
                 Directory = "photos", 
-                Name = String.Format("{0}-{1}-{2}",model.sid, model.id,DateTime.Now.ToString("yyMMddhhmmss")),
+                Name = String.Format("{0}-{1}-{2}",model.sid, model.id,DateTime.Now.ToString("yyMMddHHmmss")),
                 SaveToAlbum = true,
                 CompressionQuality = 80,
                 PhotoSize = PhotoSize.Large
@@ -388,7 +393,7 @@ namespace MasterApp
                 return;
             }
 
-            var new_filename = String.Format("{0}-{1}-{2}", model.sid, model.id, DateTime.Now.ToString("yyMMddhhmmss"));
+            var new_filename = String.Format("{0}-{1}-{2}", model.sid, model.id, DateTime.Now.ToString("yyMMddHHmmss"));
             // The picked file is moved, not copied, into the local "photos" folder under the
             // generated name, replacing any file of that name.
             IFile l_file = await FileSystem.Current.GetFileFromPathAsync(file.Path);
@@ -548,8 +553,8 @@ namespace MasterApp
         {
             var index = -1;
             // The entry index is found by matching the file name of actualPath against each url;
-            // if none matches, index ends at the last entry while actualFileName keeps its earlier
-            // value.
+            // if none matches, index ends at the last entry and actualFileName stays empty.
+            actualFileName = "";
             foreach(URLModel u in resultElementModel.l_urls)
             {
                 index++;
@@ -576,8 +581,8 @@ namespace MasterApp
             RestService rs = new RestService();
             MessagingCenter.Send<object, MessagingModel>(this, "DisplayOverlay", new MessagingModel(new bool[] { true, true }, new string[] { actualUploadIndex + "/" + totalUploads }, new long[0], new double[0]));
 
-            // If the server gives no upload path nothing is subscribed and the chain does not go
-            // on, so uploadComplete is not reached for this run, and the overlay is taken down.
+            // If the server gives no upload path nothing is subscribed: the overlay is taken down
+            // and the chain goes on as after an upload, the entry staying not uploaded.
             FileModel file = await rs.getUploadImagePath(resultModel.id, actualFileName);
 
             if (file != null)
@@ -620,6 +625,15 @@ namespace MasterApp
             else
             {
                 MessagingCenter.Send<object, MessagingModel>(this, "DisplayOverlay", new MessagingModel(new bool[] { false, true }, new string[] { }, new long[0], new double[0]));
+
+                if(single)
+                {
+                    uploadComplete();
+                }
+                else
+                {
+                    continueUpload();
+                }
             }
         }
 

@@ -101,7 +101,12 @@ namespace MasterApp
 							break;
 						case "Hochladen":
 							resultModel = fh.loadResultFromFile(model.sid);
-							resultElementModel = fh.getResultModelWithMID(model.id, resultModel.result);
+							resultElementModel = fh.getResultModelWithMID(model.id, resultModel?.result);
+							// With no result stored for this module there is nothing to upload.
+							if (resultElementModel == null)
+							{
+								break;
+							}
 
 							// A single upload from the sheet sets both counters to 1, so the
 							// overlay reads "1/1". uploadFile(true) then ends with uploadComplete
@@ -129,7 +134,7 @@ namespace MasterApp
 		public async Task deleteFile(string path, string filename)
 		{
 			await fh.deleteFile(path);
-			await fh.removeFileFromResult(filename, "photo", model);
+			await fh.removeFileFromResult(filename, "video", model);
 
 			fromChangeFile = true;
 			reloadData();
@@ -137,7 +142,7 @@ namespace MasterApp
 
 		public async void deleteFile(object sender, EventArgs e)
 		{
-			string file = actualURL.url;
+			string file = actualURL?.url ?? "";
 
 			string dir_path = DependencyService.Get<ISpecific>().GetLocalDirectoryVideos();
 
@@ -351,7 +356,7 @@ namespace MasterApp
 			var file = await CrossMedia.Current.TakeVideoAsync(new Plugin.Media.Abstractions.StoreVideoOptions
 			{
 				Directory = "videos",
-				Name = String.Format("{0}-{1}-{2}", model.sid, model.id, DateTime.Now.ToString("yyMMddhhmmss")),
+				Name = String.Format("{0}-{1}-{2}", model.sid, model.id, DateTime.Now.ToString("yyMMddHHmmss")),
 				SaveToAlbum = true,
 				Quality = VideoQuality.High,
 			});
@@ -403,7 +408,7 @@ namespace MasterApp
 				return;
 			}
 
-			string new_filename = String.Format("{0}-{1}-{2}", model.sid, model.id, DateTime.Now.ToString("yyMMddhhmmss"));
+			string new_filename = String.Format("{0}-{1}-{2}", model.sid, model.id, DateTime.Now.ToString("yyMMddHHmmss"));
 
 			IFile l_file = await FileSystem.Current.GetFileFromPathAsync(file.Path);
 			String targetDir = DependencyService.Get<ISpecific>().GetLocalDirectoryPath();
@@ -545,7 +550,8 @@ namespace MasterApp
 			int resultindex = -1;
 		    // Finds the l_urls position whose url matches the file name of actualPath. That
 		    // position becomes actualURLIndex, so the completion handler flags the entry that was
-		    // really sent.
+		    // really sent. With no match actualFileName stays empty.
+		    actualFileName = "";
 		    foreach (URLModel u in resultElementModel.l_urls)
 		    {
 		        resultindex = resultindex + 1;
@@ -562,10 +568,7 @@ namespace MasterApp
 				{
 					continueUpload();
 				}
-				else
-				{
-					return;
-				}
+				return;
 			}
 
 			actualURLIndex = resultindex;
@@ -615,7 +618,16 @@ namespace MasterApp
 			}
 			else
 			{
+				// No upload path (e.g. offline): the entry stays not uploaded and the run goes on.
 				MessagingCenter.Send<object, MessagingModel>(this, "DisplayOverlay", new MessagingModel(new[] { false, true }));
+				if (!single)
+				{
+					continueUpload();
+				}
+				else
+				{
+					uploadComplete();
+				}
 			}
 		}
 
@@ -640,7 +652,7 @@ namespace MasterApp
 			ResultElementModel tmpResultElementModel = fh.getResultModelWithMID(model.id, tmpResultModel.result);
 
 			// The module counts as completed once any recording exists, whether uploaded or not.
-			if (tmpResultElementModel != null && tmpResultElementModel.l_urls.ToArray().Length > 0)
+			if (tmpResultElementModel != null && tmpResultElementModel.l_urls != null && tmpResultElementModel.l_urls.ToArray().Length > 0)
 			{
 				return true;
 			}

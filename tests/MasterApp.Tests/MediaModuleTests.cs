@@ -115,16 +115,20 @@ namespace MasterApp.Tests
 
         // Three photos, the second uploaded before (its file is gone from the phone, so trying it
         // again would stop the chain): the others go "1/2", "2/2", then the result; a second run
-        // has nothing left.
+        // has nothing left. Of three videos the second is stored with a folder, so no file name
+        // matches it: it is skipped and the others are sent once each.
         [Fact]
         public void The_upload_chain_skips_uploaded_captures_sends_the_result_at_its_end_and_then_has_nothing_left()
         {
             string dir = Path.Combine(backend.Dir, "chain");
             var names = new[] { "101-1014-1.jpg", "101-1014-2.jpg", "101-1014-3.jpg" };
             var urls = names.Select((n, i) => new URLModel { url = n, uploaded = i == 1, web_url = i == 1 ? "before" : null, location = new PositionModel { time = "0" + i } }).ToList();
-            var phone = OpenMediaPage(dir, JsonConvert.SerializeObject(new ResultModel { id = 40, sid = 101, result = { new ResultElementModel { mid = 1014, l_urls = urls } } }));
+            var videos = new[] { "101-1015-1.mp4", "videos/101-1015-9.mp4", "101-1015-2.mp4" }.Select(n => new URLModel { url = n, location = new PositionModel { time = n } }).ToList();
+            var phone = OpenMediaPage(dir, JsonConvert.SerializeObject(new ResultModel { id = 40, sid = 101, result = { new ResultElementModel { mid = 1014, l_urls = urls }, new ResultElementModel { mid = 1015, l_urls = videos } } }));
             File.WriteAllText(Path.Combine(dir, "files", "photos", names[0]), "a");
             File.WriteAllText(Path.Combine(dir, "files", "photos", names[2]), "c");
+            File.WriteAllText(Path.Combine(dir, "files", "videos", videos[0].url), "v");
+            File.WriteAllText(Path.Combine(dir, "files", "videos", videos[2].url), "w");
             overlayTexts.Clear();
 
             phone.Execute("tap Neue Bilder hochladen");
@@ -136,21 +140,36 @@ namespace MasterApp.Tests
             Assert.True(File.Exists(backend.ServerFile("wp-content/uploads/results/40/" + names[2])));
             Assert.False(File.Exists(backend.ServerFile("wp-content/uploads/results/40/" + names[1])));
             Assert.Contains("alert: Upload | Es sind bereits alle Daten hochgeladen.", phone.Execute("tap Neue Bilder hochladen"));
+
+            phone.Execute("answer OK");
+            overlayTexts.Clear();
+            phone.Execute("tap Neue Videos hochladen");
+            WaitFor(() => ServerUrls(1015).Count(u => (bool)u["uploaded"]!) == 2);
+            Assert.Equal(new[] { "1/3", "3/3", "Upload läuft" }, overlayTexts);
+            Assert.EndsWith("/40/" + videos[2].url, Urls(dir, 1015)[2].web_url);
         }
 
-        // Offline the backend gives no upload path: the upload stops with its overlay taken down.
+        // Offline the backend gives no upload path: the upload goes on to its end with its overlay
+        // taken down, where sending the result tells of the missing network.
         [Fact]
         public void An_upload_that_fails_offline_takes_its_overlay_down()
         {
             string dir = Path.Combine(backend.Dir, "offline");
-            var urls = new List<URLModel> { new URLModel { url = "101-1014-1.jpg", location = new PositionModel { time = "0" } } };
-            var phone = OpenMediaPage(dir, JsonConvert.SerializeObject(new ResultModel { id = 41, sid = 101, result = { new ResultElementModel { mid = 1014, l_urls = urls } } }));
-            File.WriteAllText(Path.Combine(dir, "files", "photos", urls[0].url), "a");
+            var files = new[] { (1014, "photos", "101-1014-1.jpg", "Bilder"), (1015, "videos", "101-1015-1.mp4", "Videos"), (1016, "audio", "101-1016-1.wav", "Aufnahmen") };
+            var result = new ResultModel { id = 41, sid = 101 };
+            result.result.AddRange(files.Select(f => new ResultElementModel { mid = f.Item1, l_urls = { new URLModel { url = f.Item3, location = new PositionModel { time = "0" } } } }));
+            var phone = OpenMediaPage(dir, JsonConvert.SerializeObject(result));
 
             phone.Execute("net none");
-            string screen = phone.Execute("tap Neue Bilder hochladen");
+            foreach (var (_, folder, name, button) in files)
+            {
+                File.WriteAllText(Path.Combine(dir, "files", folder, name), "a");
+                string screen = phone.Execute("tap Neue " + button + " hochladen");
+                Assert.DoesNotContain("progressbar_label", screen);
+                Assert.Contains("alert: Netzwerk", screen);
+                phone.Execute("answer OK");
+            }
             phone.Execute("net wifi");
-            Assert.DoesNotContain("progressbar_label", screen);
         }
 
         [Fact]
@@ -158,7 +177,7 @@ namespace MasterApp.Tests
         {
             string dir = Path.Combine(backend.Dir, "delete");
             var urls = new[] { "101-1014-1.jpg", "101-1014-2.jpg" }.Select((n, i) => new URLModel { url = n, location = new PositionModel { time = "01.02.24 - 10:0" + i + ":00" } }).ToList();
-            var phone = OpenMediaPage(dir, JsonConvert.SerializeObject(new ResultModel { sid = 101, result = { new ResultElementModel { mid = 1014, l_urls = urls } } }));
+            var phone = OpenMediaPage(dir, JsonConvert.SerializeObject(new ResultModel { sid = 101, result = { new ResultElementModel { mid = 1014, l_urls = urls }, new ResultElementModel { mid = 1015, l_urls = null } } }));
             foreach (var u in urls)
                 File.WriteAllText(Path.Combine(dir, "files", "photos", u.url), "x");
 
@@ -169,6 +188,20 @@ namespace MasterApp.Tests
             Assert.Equal(new[] { "101-1014-2.jpg" }, Urls(dir, 1014).Select(u => u.url));
             Assert.DoesNotContain("101-1014-1.jpg", screen);
             Assert.Contains("101-1014-2.jpg", screen);
+
+            // A recording makes the page check its modules; the video entry has no list.
+            phone.Execute("tap take");
+            phone.Execute("tap take");
+            Assert.DoesNotContain("[app error]", phone.Output);
+
+            // With no result stored "Hochladen" has nothing to upload.
+            File.Delete(Path.Combine(dir, "files", "result-101-0.txt"));
+            foreach (var tile in new[] { "101-1014-2.jpg", "Platzhalter.png", "mp3_128.png" })
+            {
+                phone.Execute("long " + tile);
+                phone.Execute("answer Hochladen");
+                Assert.DoesNotContain("[app error]", phone.Output);
+            }
         }
     }
 }
