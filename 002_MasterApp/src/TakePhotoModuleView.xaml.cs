@@ -381,7 +381,7 @@ namespace MasterApp
         {
             await CrossMedia.Current.Initialize();
 
-            if (!CrossMedia.Current.IsTakePhotoSupported)
+            if (!CrossMedia.Current.IsPickPhotoSupported)
             {
                 return;
             }

@@ -396,7 +396,7 @@ namespace MasterApp
 		{
 			await CrossMedia.Current.Initialize();
 
-			if (!CrossMedia.Current.IsTakeVideoSupported)
+			if (!CrossMedia.Current.IsPickVideoSupported)
 			{
 				return;
 			}

@@ -70,6 +70,10 @@ namespace Plugin.Media
 
         public bool IsTakeVideoSupported => initialized;
 
+        public bool IsPickPhotoSupported => initialized;
+
+        public bool IsPickVideoSupported => initialized;
+
         public Task<bool> Initialize()
         {
             initialized = true;
