@@ -76,7 +76,7 @@ namespace MasterApp
             file_icon.GestureRecognizers.Add(fileTap);
 
 
-            MessagingCenter.Subscribe<object, string>(this, "DisplayActionSheetAnswer", (sender1, arg) =>
+            MessagingCenter.Subscribe<object, string>(this, "DisplayActionSheetAnswer", (sender, arg) =>
             {
                 // Every instance of this view subscribes to the same message, so the flag keeps
                 // answers from sheets opened by other views or by showMore from being acted on
@@ -203,7 +203,7 @@ namespace MasterApp
 
                 while (e.MoveNext())
                 {
-                    URLModel u = (URLModel)e.Current;
+                    URLModel u = e.Current;
 
                     // A missing time is filled with "xx-xx" so the label and the time based lookup
                     // in imageGridTapped always have a string.
@@ -212,7 +212,7 @@ namespace MasterApp
                         u.location.time = "xx-xx";
                     }
 
-                    fileList[index] = u.location.time.ToString();
+                    fileList[index] = u.location.time;
 
                     // The grid gets full local paths, while the result file stores only file
                     // names.
@@ -469,12 +469,12 @@ namespace MasterApp
             }
             else
             {
-                var e2 = resultElementModel.l_urls.GetEnumerator();
+                var urlEnumerator = resultElementModel.l_urls.GetEnumerator();
                 int index = 0;
 
-                while (e2.MoveNext())
+                while (urlEnumerator.MoveNext())
                 {
-                    URLModel u = (URLModel)e2.Current;
+                    URLModel u = urlEnumerator.Current;
 
                     fileList[index] = u.location.time ?? "xx-xx";
                     index++;
@@ -510,7 +510,7 @@ namespace MasterApp
 
                 while (e.MoveNext())
                 {
-                    URLModel url = (URLModel)e.Current;
+                    URLModel url = e.Current;
 
                     if (url.uploaded == false)
                     {
@@ -543,13 +543,13 @@ namespace MasterApp
                 actualURLIndex = -1;
                 actualUploadIndex = 0;
 
-                var e2 = resultElementModel.l_urls.GetEnumerator();
+                var urlEnumerator = resultElementModel.l_urls.GetEnumerator();
                 int count = 0;
                 totalURLs = resultElementModel.l_urls.ToArray().Length;
 
-                while (e2.MoveNext())
+                while (urlEnumerator.MoveNext())
                 {
-                    URLModel url = (URLModel)e2.Current;
+                    URLModel url = urlEnumerator.Current;
 
                     if (url.uploaded == false)
                     {

@@ -189,7 +189,7 @@ namespace MasterApp
             moduleFile.LongPressing += (imageGridLongPressed);
 
             // register for DisplayActionSheetAnswer messaging center
-            MessagingCenter.Subscribe<object, string>(this, "DisplayActionSheetAnswer", (sender1, arg) => {
+            MessagingCenter.Subscribe<object, string>(this, "DisplayActionSheetAnswer", (sender, arg) => {
 
 
                 if (actionSheetOpened)
@@ -623,7 +623,7 @@ namespace MasterApp
 
 			// The message name must match the sender's spelling exactly, including the
 			// misspelling, and the same string is used when unsubscribing.
-			MessagingCenter.Subscribe<object,string>(this, "abortDonwload", (sender2,arg) =>
+			MessagingCenter.Subscribe<object,string>(this, "abortDonwload", (sender,arg) =>
 			{
 				AbortDownload();
 			});

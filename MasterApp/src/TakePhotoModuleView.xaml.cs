@@ -76,15 +76,15 @@ namespace MasterApp
         {
             this.SizeChanged += OnSizeChanged;
 
-            var file_icon_sh = new TapGestureRecognizer();
-            file_icon_sh.Tapped += (s, e) => {
+            var file_iconTap = new TapGestureRecognizer();
+            file_iconTap.Tapped += (s, e) => {
                 TakePhotoXam();             
             };
-            file_icon.GestureRecognizers.Add(file_icon_sh);
+            file_icon.GestureRecognizers.Add(file_iconTap);
    
             // The answer is broadcast to every subscriber, so only the view whose long press
             // opened the sheet reacts, by checking actionSheetOpened.
-            MessagingCenter.Subscribe<object, string>(this, "DisplayActionSheetAnswer", async (sender1, arg) => {
+            MessagingCenter.Subscribe<object, string>(this, "DisplayActionSheetAnswer", async (sender, arg) => {
                 if (actionSheetOpened)
                 {
                     switch (arg)
@@ -133,11 +133,11 @@ namespace MasterApp
 
         public async void deleteFile(object sender, EventArgs e)
         {
-            string folderPath = this.actualURL?.url ?? "";
+            string file = this.actualURL?.url ?? "";
             var specific = DependencyService.Get<ISpecific>();
             string dirPath = specific.GetLocalDirectoryPictures();
 
-            string path = Path.Combine(dirPath, folderPath);
+            string path = Path.Combine(dirPath, file);
            
             if (fileName.Text != null && fileName.Text != "")
             {
@@ -155,7 +155,7 @@ namespace MasterApp
 
             var result = fh.loadResultFromFile(model.sid);
 
-            ResultElementModel actualSurveyModel = null;
+            ResultElementModel moduleResult = null;
 
             if (result == null)
             {
@@ -163,16 +163,16 @@ namespace MasterApp
                 // The empty result stands in only so the following steps can run; with no result
                 // the view still shows the single placeholder shot.
                 result = new ResultModel(); //To prevent NullPointerExceptions
-                actualSurveyModel = new ResultElementModel();
+                moduleResult = new ResultElementModel();
             }
             else
             {
-                actualSurveyModel = fh.getResultModelWithMID(this.model.id, result.result);
+                moduleResult = fh.getResultModelWithMID(this.model.id, result.result);
 
-                if (actualSurveyModel == null)
+                if (moduleResult == null)
                 {
                     empty = true;
-                    actualSurveyModel = new ResultElementModel();
+                    moduleResult = new ResultElementModel();
                 }
             }
 
@@ -180,9 +180,9 @@ namespace MasterApp
             // no photos; with N stored URLs the arrays hold exactly N entries.
             int fileCount = 1;
 
-            if (actualSurveyModel.l_urls != null && actualSurveyModel.l_urls.Count > 0)
+            if (moduleResult.l_urls != null && moduleResult.l_urls.Count > 0)
             {
-                fileCount = actualSurveyModel.l_urls.Count;
+                fileCount = moduleResult.l_urls.Count;
             }
             else
             {
@@ -205,7 +205,7 @@ namespace MasterApp
             }
             else
             {
-                var enumerator = actualSurveyModel.l_urls.GetEnumerator();
+                var enumerator = moduleResult.l_urls.GetEnumerator();
                 var i = 0;
                 while (enumerator.MoveNext())
                 {
@@ -214,7 +214,7 @@ namespace MasterApp
                     {
                         f.location.time = "xx-xx";
                     }
-                    fileList[i] = f.location.time + "";
+                    fileList[i] = f.location.time;
 
                     var specific = DependencyService.Get<ISpecific>();
                     string localPath = specific.GetLocalDirectoryPictures() + "/" + f.url;
@@ -350,11 +350,7 @@ namespace MasterApp
                 return;
             }
 
-            var imageSource = ImageSource.FromStream(() =>
-            {
-                var stream = file.GetStream();
-                return stream;
-            });            
+            var imageSource = ImageSource.FromStream(() => file.GetStream());            
             imageSet = true;
 
             var s_filename = Path.GetFileName(file.Path);
@@ -449,7 +445,7 @@ namespace MasterApp
                             totalURLs = resultElementModel.l_urls.ToArray().Length;
                             while (enumerator.MoveNext())
                             {
-                                URLModel f = (URLModel)enumerator.Current;
+                                URLModel f = enumerator.Current;
                                 if (!f.uploaded)
                                 {
                                     u_counter++;
@@ -496,7 +492,7 @@ namespace MasterApp
                             totalURLs = resultElementModel.l_urls.ToArray().Length;
                             while (enumerator.MoveNext())
                             {
-                                URLModel f = (URLModel)enumerator.Current;
+                                URLModel f = enumerator.Current;
                                 if (!f.uploaded)
                                 {
                                     u_counter++;
@@ -660,18 +656,18 @@ namespace MasterApp
                 return false;
             }
 
-            var actualSurveyModel = fh.getResultModelWithMID(model.id, result.result);
+            var moduleResult = fh.getResultModelWithMID(model.id, result.result);
 
-            if (actualSurveyModel == null)
+            if (moduleResult == null)
             {                
                 return false;
             }
       
-            if (actualSurveyModel.l_urls == null)
+            if (moduleResult.l_urls == null)
             {
                 return false;
             }
-            if (actualSurveyModel.l_urls.ToArray().Length == 0)
+            if (moduleResult.l_urls.ToArray().Length == 0)
             {                
                 return false;
             }

@@ -82,7 +82,7 @@ namespace MasterApp
 			};
 			file_icon.GestureRecognizers.Add(file_iconTap);
 
-			MessagingCenter.Subscribe<object, string>(this, "DisplayActionSheetAnswer", async (sender1, arg) => {
+			MessagingCenter.Subscribe<object, string>(this, "DisplayActionSheetAnswer", async (sender, arg) => {
 
 				// MessagingCenter delivers the sheet answer to every subscriber. The flag limits
 				// handling to the view whose long press opened the sheet.
@@ -146,11 +146,11 @@ namespace MasterApp
 
 			string dir_path = DependencyService.Get<ISpecific>().GetLocalDirectoryVideos();
 
-			string path_image = System.IO.Path.Combine(dir_path, file);
+			string videoPath = System.IO.Path.Combine(dir_path, file);
 
 			if (fileName.Text != null && fileName.Text != "")
 			{
-				await fh.deleteFile(path_image);
+				await fh.deleteFile(videoPath);
 				await fh.removeFileFromResult(fileName.Text, "video", model);
 				fileName.Text = "";
 			}
@@ -209,11 +209,11 @@ namespace MasterApp
 			}
 			else
 			{
-				IEnumerator  eis = tmpResultElementModel.l_urls.GetEnumerator();
+				IEnumerator  urlEnumerator = tmpResultElementModel.l_urls.GetEnumerator();
 				int counter = 0;
-				while (eis.MoveNext())
+				while (urlEnumerator.MoveNext())
 				{
-					URLModel m = (URLModel)eis.Current;
+					URLModel m = (URLModel)urlEnumerator.Current;
 					// A missing time is replaced in the loaded model object itself, so the label
 					// and fileList always have text.
 					if (m.location.time == null)
@@ -221,11 +221,11 @@ namespace MasterApp
 						m.location.time = "xx-xx";
 					}
 
-					fileList[counter] = m.location.time.ToString();
+					fileList[counter] = m.location.time;
 
 					string dir_path = DependencyService.Get<ISpecific>().GetLocalDirectoryVideos();
-					string images_path = dir_path + "/" + m.url;
-					Shots[counter] = new Shot(images_path, "mp4_128.png", m.location.time, m.uploaded);
+					string videoPath = dir_path + "/" + m.url;
+					Shots[counter] = new Shot(videoPath, "mp4_128.png", m.location.time, m.uploaded);
 					counter++;
 				}
 			}
@@ -237,15 +237,15 @@ namespace MasterApp
 		{
 			MessagingCenter.Send<object, bool[]>(this, "DisplayOverlay", new[] { true, false });
 
-			IEnumerator ee = wrapper.Children.GetEnumerator();
+			IEnumerator childEnumerator = wrapper.Children.GetEnumerator();
 			ImageGridView ig = null;
-			while (ee.MoveNext())
+			while (childEnumerator.MoveNext())
 			{
 				// The previous grid is found by its type name and removed, so repeated reloads
 				// never stack grids.
-				if (ee.Current.ToString() == "MasterApp.ImageGridView")
+				if (childEnumerator.Current.ToString() == "MasterApp.ImageGridView")
 				{
-					ig = (ImageGridView)ee.Current;
+					ig = (ImageGridView)childEnumerator.Current;
 				}
 			}
 			if (ig != null)
@@ -450,12 +450,12 @@ namespace MasterApp
 			{
 				actualURLIndex = -1;
 				actualUploadIndex = 0;
-				IEnumerator eis = resultElementModel.l_urls.GetEnumerator();
+				IEnumerator urlEnumerator = resultElementModel.l_urls.GetEnumerator();
 				int counter = 0;
 				totalURLs = resultElementModel.l_urls.ToArray().Length; 
-				while (eis.MoveNext())
+				while (urlEnumerator.MoveNext())
 				{
-					URLModel m = (URLModel)eis.Current;
+					URLModel m = (URLModel)urlEnumerator.Current;
 					if (!m.uploaded)
 					{
 						counter = counter + 1;
@@ -481,13 +481,13 @@ namespace MasterApp
 			{
 		        actualURLIndex = -1;
 		        actualUploadIndex = 0;
-			    IEnumerator eis = resultElementModel.l_urls.GetEnumerator();
+			    IEnumerator urlEnumerator = resultElementModel.l_urls.GetEnumerator();
 
     			int counter = 0;
     			totalURLs = resultElementModel.l_urls.ToArray().Length;
-    			while (eis.MoveNext())
+    			while (urlEnumerator.MoveNext())
     			{
-    				URLModel m = (URLModel)eis.Current;
+    				URLModel m = (URLModel)urlEnumerator.Current;
     				if (!m.uploaded)
     				{
     					counter = counter + 1;
