@@ -151,7 +151,7 @@ namespace MasterApp
             // hidden on every message, so a sender must set bools[2] each time it wants the
             // button.
             MessagingCenter.Subscribe<object, MessagingModel>(this, "DisplayOverlay", (sender, arg) => {
-                MessagingModel msg = arg as MessagingModel;
+                MessagingModel msg = arg;
 
                 overlay.IsVisible = msg.bools[0];
                 abortButton.IsVisible = false;
@@ -204,8 +204,7 @@ namespace MasterApp
             // args[1] is a percentage from 0 to 100 and is scaled to the bar's 0..1 range, so 45
             // becomes 0.45.
             MessagingCenter.Subscribe<object, long[]>(this, "FileTransferProgressOverlay", (sender, args) => {
-                double number = args[1] / 100.0;
-                progressBar.Progress = number;
+                progressBar.Progress = args[1] / 100.0;
             });
 
             MessagingCenter.Subscribe<object, string>(this, "UploadResultToServer", (sender, args) => {
@@ -402,8 +401,7 @@ namespace MasterApp
             searchButton = page.FindByName<Button>("searchButton");
             searchButton.Clicked += (sender, e) =>
             {
-                string text = searchInput.Text;
-                doSearch(text);
+                doSearch(searchInput.Text);
             };
             searchButton.Text = AppResource.Search;
 
@@ -428,8 +426,7 @@ namespace MasterApp
 
             // pagesCompleted has one entry per page name and is indexed by the unfiltered page
             // position, hidden pages included.
-            int pageCount = survey.page_names.Length;
-            pagesCompleted = new bool[pageCount];
+            pagesCompleted = new bool[survey.page_names.Length];
             for (int i = 0; i < pagesCompleted.Length; i++)
             {
                 pagesCompleted[i] = false;
@@ -687,9 +684,9 @@ namespace MasterApp
         /// </summary>
         public async Task NavCommandExecute(object o)
         {
-            string p = (string)o;
+            string command = (string)o;
 
-            switch (p)
+            switch (command)
             {
                 case "openPages":
                     {
@@ -1007,7 +1004,7 @@ namespace MasterApp
                 MessagingCenter.Send<object, MessagingModel>(this, "DisplayOverlay", new MessagingModel(new bool[] { true, false })); // Activity
             }
             // Modules are taken from getModulesArray by the same index as page_names_array.
-            pages[pageIndex] = new SurveyPageView((Array)survey.getModulesArray().GetValue(pageIndex), survey, survey.page_names_array[pageIndex], createUI);
+            pages[pageIndex] = new SurveyPageView(survey.getModulesArray()[pageIndex], survey, survey.page_names_array[pageIndex], createUI);
             if (showOverlay)
             {
                 MessagingCenter.Send<object, MessagingModel>(this, "DisplayOverlay", new MessagingModel(new bool[] { false, false })); // Activity
@@ -1155,21 +1152,21 @@ namespace MasterApp
                 searchHelper.searchModels = searchModules;
             }
 
-            searchHelper.searchHaystack = 0;
+            searchHelper.searchHaystack = (int)SearchHelper.SearchHaystack.KEYWORDSTITLE;
 
-            if (searchHelper.searchMode == 0)
+            if (searchHelper.searchMode == (int)SearchHelper.SearchMode.CONTAINS)
             {
                 searchInput.CompletionMode = CompletionMode.Contains;
             }
 
             var keywords = searchHelper.getKeywords();
-            var model = new List<SearchObject>();
+            var suggestions = new List<SearchObject>();
             foreach (string searchText in keywords)
             {
-                model.Add(new SearchObject(searchText));
+                suggestions.Add(new SearchObject(searchText));
             }
 
-            _vm = new ViewModel(new ObservableCollection<SearchObject>(model));
+            _vm = new ViewModel(new ObservableCollection<SearchObject>(suggestions));
 
             // A failure while binding is ignored, so the search may keep its previous suggestions.
             try
@@ -1241,7 +1238,7 @@ namespace MasterApp
             }
 
             // The search field leaves 84 units of margin on iOS and 120 elsewhere.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 this.searchInput.WidthRequest = width - 84;
             }
@@ -1304,7 +1301,7 @@ namespace MasterApp
         {
             createAllModulesAndModuleViews();
             ModuleModel[] moduleArray = allFileModules.ToArray();
-            View[] moduleViewaArray = allFileModuleViews.ToArray();
+            View[] moduleViewArray = allFileModuleViews.ToArray();
             abortFileTransfer = false;
 
             for (int i = 0; i < moduleArray.Length; i++)
@@ -1315,7 +1312,7 @@ namespace MasterApp
                 }
 
                 ModuleModel model = moduleArray[i];
-                ShowFileModuleView view = (ShowFileModuleView)moduleViewaArray[i];
+                ShowFileModuleView view = (ShowFileModuleView)moduleViewArray[i];
 
                 if (view.exists)
                 {
@@ -1407,7 +1404,7 @@ namespace MasterApp
 
             createAllModulesAndModuleViews();
             ModuleModel[] moduleArray = uploadModules.ToArray();
-            View[] moduleViewaArray = uploadModuleViews.ToArray();
+            View[] moduleViewArray = uploadModuleViews.ToArray();
             // Cleared before the loop so an earlier abort does not stop this run.
             abortFileTransfer = false;
 
@@ -1422,7 +1419,7 @@ namespace MasterApp
                 string originalFileName = fh.getOriginalFileName(model);
                 string text = AppResource.File + ": " + originalFileName + " \n " + (i + 1) + "/" + uploadModules.Count;
 
-                currentDownloadView = (ShowFileModuleView)moduleViewaArray[i];
+                currentDownloadView = (ShowFileModuleView)moduleViewArray[i];
                 await currentDownloadView.downloadFile(true, text);
             }
 
@@ -1448,8 +1445,7 @@ namespace MasterApp
             for (int i = 0; i < sectionPageArray.Length; i++)
             {
                 progressLabel.Text = AppResource.Icon + "s " + icons_done + " / " + num_icons;
-                double perc = icons_done / ((double)num_icons);
-                progressBar.Progress = perc;
+                progressBar.Progress = icons_done / ((double)num_icons);
                 SurveyPageIconsView sectionPageIconsView = new SurveyPageIconsView(sectionPageArray[i], survey.id);
                 await sectionPageIconsView.createPageIconsAsync();
                 icons_done += sectionPageArray[i].Length;
@@ -1483,35 +1479,35 @@ namespace MasterApp
             }
 
             int index = 0;
-            foreach (SurveyPageView page in pages)
+            foreach (SurveyPageView pageView in pages)
             {
-                if (page != null)
+                if (pageView != null)
                 {
                     int moduleIndex = 0;
-                    foreach (ModuleModel model in page.modules)
+                    foreach (ModuleModel model in pageView.modules)
                     {
                         switch (model.slug)
                         {
                             case "text_long":
                                 {
-                                    LongTextModuleView slp = (LongTextModuleView)page.moduleViews[moduleIndex];
-                                    slp.saveText();
+                                    LongTextModuleView view = (LongTextModuleView)pageView.moduleViews[moduleIndex];
+                                    view.saveText();
                                     break;
                                 }
                             case "text_short":
                                 {
-                                    ShortTextModuleView slp = (ShortTextModuleView)page.moduleViews[moduleIndex];
-                                    slp.saveText();
+                                    ShortTextModuleView view = (ShortTextModuleView)pageView.moduleViews[moduleIndex];
+                                    view.saveText();
                                     break;
                                 }
                             case "single_choice":
                                 {
-                                    SingleChoiceModuleView sc = (SingleChoiceModuleView)page.moduleViews[moduleIndex];
+                                    SingleChoiceModuleView sc = (SingleChoiceModuleView)pageView.moduleViews[moduleIndex];
                                     break;
                                 }
                             case "multiple_choice":
                                 {
-                                    MultipleChoiceModuleView mc = (MultipleChoiceModuleView)page.moduleViews[moduleIndex];
+                                    MultipleChoiceModuleView mc = (MultipleChoiceModuleView)pageView.moduleViews[moduleIndex];
                                     break;
                                 }
                             default:
@@ -1548,7 +1544,7 @@ namespace MasterApp
                 return;
             }
             int index = 0;
-            foreach (SurveyPageView page in pages)
+            foreach (SurveyPageView pageView in pages)
             {
                 int moduleIndex = 0;
                 bool isPageCompleted = true;
@@ -1558,50 +1554,50 @@ namespace MasterApp
                 }
                 else
                 {
-                    foreach (ModuleModel model in page.modules)
+                    foreach (ModuleModel model in pageView.modules)
                     {
                         switch (model.slug)
                         {
                             case "text_long":
                                 {
-                                    LongTextModuleView slp = (LongTextModuleView)page.moduleViews[moduleIndex];
-                                    isPageCompleted = slp.isCompleted();
+                                    LongTextModuleView view = (LongTextModuleView)pageView.moduleViews[moduleIndex];
+                                    isPageCompleted = view.isCompleted();
                                     break;
                                 }
                             case "text_short":
                                 {
-                                    ShortTextModuleView slp = (ShortTextModuleView)page.moduleViews[moduleIndex];
-                                    isPageCompleted = slp.isCompleted();
+                                    ShortTextModuleView view = (ShortTextModuleView)pageView.moduleViews[moduleIndex];
+                                    isPageCompleted = view.isCompleted();
                                     break;
                                 }
                             case "single_choice":
                                 {
-                                    SingleChoiceModuleView scs = (SingleChoiceModuleView)page.moduleViews[moduleIndex];
+                                    SingleChoiceModuleView scs = (SingleChoiceModuleView)pageView.moduleViews[moduleIndex];
                                     isPageCompleted = scs.isCompleted();
                                     break;
                                 }
                             case "multiple_choice":
                                 {
-                                    MultipleChoiceModuleView mcs = (MultipleChoiceModuleView)page.moduleViews[moduleIndex];
+                                    MultipleChoiceModuleView mcs = (MultipleChoiceModuleView)pageView.moduleViews[moduleIndex];
                                     isPageCompleted = mcs.isCompleted();
                                     break;
                                 }
                             case "upload_image":
                                 {
-                                    TakePhotoModuleView slp = (TakePhotoModuleView)page.moduleViews[moduleIndex];
-                                    isPageCompleted = slp.isCompleted();
+                                    TakePhotoModuleView view = (TakePhotoModuleView)pageView.moduleViews[moduleIndex];
+                                    isPageCompleted = view.isCompleted();
                                     break;
                                 }
                             case "upload_video":
                                 {
-                                    TakeVideoModuleView slp = (TakeVideoModuleView)page.moduleViews[moduleIndex];
-                                    isPageCompleted = slp.isCompleted();
+                                    TakeVideoModuleView view = (TakeVideoModuleView)pageView.moduleViews[moduleIndex];
+                                    isPageCompleted = view.isCompleted();
                                     break;
                                 }
                             case "upload_audio":
                                 {
-                                    RecordAudioModuleView slp = (RecordAudioModuleView)page.moduleViews[moduleIndex];
-                                    isPageCompleted = slp.isCompleted();
+                                    RecordAudioModuleView view = (RecordAudioModuleView)pageView.moduleViews[moduleIndex];
+                                    isPageCompleted = view.isCompleted();
                                     break;
                                 }
                             default:
@@ -1643,25 +1639,25 @@ namespace MasterApp
             allUploadFiles = new List<ModuleModel>();
             allUploadViews = new List<View>();
 
-            foreach (SurveyPageView page in pages)
+            foreach (SurveyPageView pageView in pages)
             {
-                if (page != null)
+                if (pageView != null)
                 {
                     int moduleIndex = 0;
-                    foreach (ModuleModel model in page.modules)
+                    foreach (ModuleModel model in pageView.modules)
                     {
                         switch (model.slug)
                         {
                             case "upload_image":
                                 {
-                                    TakePhotoModuleView slp = (TakePhotoModuleView)page.moduleViews[moduleIndex];
-                                    int numToUpload = slp.getNumUploadFiles();
+                                    TakePhotoModuleView view = (TakePhotoModuleView)pageView.moduleViews[moduleIndex];
+                                    int numToUpload = view.getNumUploadFiles();
                                     index++;
 
                                     if (numToUpload > 0)
                                     {
                                         allUploadFiles.Add(model);
-                                        allUploadViews.Add(slp);
+                                        allUploadViews.Add(view);
                                     }
                                     // totalNumUploadFiles counts files, while the lists hold one
                                     // entry per module.
@@ -1671,14 +1667,14 @@ namespace MasterApp
                                 }
                             case "upload_video":
                                 {
-                                    TakeVideoModuleView slp = (TakeVideoModuleView)page.moduleViews[moduleIndex];
-                                    int numToUpload = slp.getNumUploadFiles();
+                                    TakeVideoModuleView view = (TakeVideoModuleView)pageView.moduleViews[moduleIndex];
+                                    int numToUpload = view.getNumUploadFiles();
                                     index++;
 
                                     if (numToUpload > 0)
                                     {
                                         allUploadFiles.Add(model);
-                                        allUploadViews.Add(slp);
+                                        allUploadViews.Add(view);
                                     }
                                     totalNumUploadFiles += numToUpload;
 
@@ -1686,14 +1682,14 @@ namespace MasterApp
                                 }
                             case "upload_audio":
                                 {
-                                    RecordAudioModuleView slp = (RecordAudioModuleView)page.moduleViews[moduleIndex];
-                                    int numToUpload = slp.getNumUploadFiles();
+                                    RecordAudioModuleView view = (RecordAudioModuleView)pageView.moduleViews[moduleIndex];
+                                    int numToUpload = view.getNumUploadFiles();
                                     index++;
 
                                     if (numToUpload > 0)
                                     {
                                         allUploadFiles.Add(model);
-                                        allUploadViews.Add(slp);
+                                        allUploadViews.Add(view);
                                     }
                                     totalNumUploadFiles += numToUpload;
 
@@ -1749,20 +1745,20 @@ namespace MasterApp
             {
                 case "upload_image":
                     {
-                        TakePhotoModuleView tpmv = (TakePhotoModuleView)v;
-                        tpmv.uploadFiles(null, null);
+                        TakePhotoModuleView uploadView = (TakePhotoModuleView)v;
+                        uploadView.uploadFiles(null, null);
                         break;
                     }
                 case "upload_video":
                     {
-                        TakeVideoModuleView tpmv = (TakeVideoModuleView)v;
-                        tpmv.uploadFiles(null, null);
+                        TakeVideoModuleView uploadView = (TakeVideoModuleView)v;
+                        uploadView.uploadFiles(null, null);
                         break;
                     }
                 case "upload_audio":
                     {
-                        RecordAudioModuleView tpmv = (RecordAudioModuleView)v;
-                        tpmv.uploadFiles(null, null);
+                        RecordAudioModuleView uploadView = (RecordAudioModuleView)v;
+                        uploadView.uploadFiles(null, null);
                         break;
                     }
                 default:

@@ -22,9 +22,8 @@ namespace MasterApp
         }
         public void Init(string title, SurveyModel sm )
         {
-            // The double cast is needed because the page object cannot be cast straight to
-            // ContentPage at compile time; it throws if the current page is not a ContentPage.
-            page = (ContentPage)(object)this.GetCurrentPage();
+            // Throws if the current page is not a ContentPage.
+            page = (ContentPage)this.GetCurrentPage();
             PageTitle = title;
         }
         /// <summary>
