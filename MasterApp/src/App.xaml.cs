@@ -38,9 +38,9 @@ namespace MasterApp
 
             MainPage = this.GetPageFromCache<MainNavigationPageModel>() as NavigationPage;
 
-            var masterApp = this.GetPageFromCache<MasterAppPageModel>();
-			page = masterApp as ContentPage;
-            pageModel = masterApp.GetPageModel<MasterAppPageModel>();
+            var masterAppPage = this.GetPageFromCache<MasterAppPageModel>();
+			page = masterAppPage as ContentPage;
+            pageModel = masterAppPage.GetPageModel<MasterAppPageModel>();
             pageModel.Init();
 
 

@@ -71,9 +71,9 @@ namespace MasterApp
         {
             // Uses the main page height, not this page's, so the compact layout applies below 680
             // units in either orientation.
-            var minHeight = Application.Current.MainPage.Height;
+            var mainPageHeight = Application.Current.MainPage.Height;
 
-            if (minHeight < 680)
+            if (mainPageHeight < 680)
             {
                 stickyNavigation.HeightRequest = 160;
                 nav_1.HeightRequest = 40;
@@ -104,9 +104,9 @@ namespace MasterApp
 
             // Grows the background to at least 40% of the screen height, e.g. 640 gives 256; it
             // never shrinks.
-            if (BackgroundImage.Height < (minHeight / 2.5))
+            if (BackgroundImage.Height < (mainPageHeight / 2.5))
             {
-                BackgroundImage.HeightRequest = minHeight / 2.5;
+                BackgroundImage.HeightRequest = mainPageHeight / 2.5;
             }
 
         }

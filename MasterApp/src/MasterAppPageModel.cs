@@ -129,7 +129,7 @@ namespace MasterApp
 
             var navMenuData = new ObservableCollection<SimpleItem>();
 
-            var isNetworkCall = false;
+            var menuLoaded = false;
             List<NavItemModel> newNavItems;
 
             if (Network.hasConnectivity())
@@ -143,7 +143,7 @@ namespace MasterApp
                     fh.saveNavItemsToFile(newNavItems);
                 }
 
-                isNetworkCall = true;
+                menuLoaded = true;
             }
             else
             {
@@ -152,14 +152,14 @@ namespace MasterApp
                 // collection.
                 if (newNavItems != null)
                 {
-                    isNetworkCall = true;
+                    menuLoaded = true;
                 }
             }
 
             // navItems may be null here when offline and no saved menu exists.
             navItems = newNavItems;
 
-            if (isNetworkCall)
+            if (menuLoaded)
             {
                 // createMainMenu fills navMenuData, which is then published through Items.
                 DisplayHelper.createMainMenu(AppProperties.MainMenuType, navIconView, navItemContainer, navItemScrollView, navItems, navMenuData, nc, page);

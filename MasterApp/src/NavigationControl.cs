@@ -17,7 +17,7 @@ namespace MasterApp
 
 	public class NavigationControl
 	{
-		private BasePageModel that = null;
+		private BasePageModel pageModel = null;
 
 		private IBasePage<MasterAppPageModel> homePage;
 		private ContentPage page;
@@ -26,9 +26,9 @@ namespace MasterApp
 		private string pageBeforeWebView = "";
 
 
-		public NavigationControl(BasePageModel t)
+		public NavigationControl(BasePageModel pageModel)
 		{
-			that = t;
+			this.pageModel = pageModel;
 
 			// The persisted stack may be missing on first run, so it is created here and always
 			// starts with "home".
@@ -68,7 +68,7 @@ namespace MasterApp
 
 		public async Task popPage()
 		{
-			await that.PopPageAsync(false);
+			await pageModel.PopPageAsync(false);
 			if (pageBeforeWebView != "")
 				currentPageID = pageBeforeWebView;
 		}
@@ -86,13 +86,13 @@ namespace MasterApp
 		public async Task TapCommandExecute (object s, string url, string title, MessagingModel extra, int install = 0, int showHeaderFooter = 0, int openNewWindow = 0, bool checkTracking = true)
 		{
 			IBasePage<BasePageModel> currentPage = null;
-			currentPage = that.GetCurrentPage();
+			currentPage = pageModel.GetCurrentPage();
 
 			// Unless the caller passes extra with a first bool set to false, the navigation stack
 			// is first popped back to its root, so each target page is pushed on top of home. If
 			// extra is non-null but bools is empty, the stack is still popped.
 			if ((extra == null) || ((extra != null) && (extra.bools == null)) || ((extra != null) && ((extra.bools.Length == 0) || (extra.bools[0])))) 
-                await that.PopPagesToRootAsync();
+                await pageModel.PopPagesToRootAsync();
 
             // The page stack is reset on every tap to just "home", and each case below appends its
             // own id. The "home" case appends it a second time, leaving two entries.
@@ -102,16 +102,16 @@ namespace MasterApp
             switch (s.ToString ())
 			{
 				case "home":
-					homePage = PageModelExtensions.GetPageFromCache<MasterAppPageModel>((IBasePageModel)that);
+					homePage = PageModelExtensions.GetPageFromCache<MasterAppPageModel>(pageModel);
 					page = (ContentPage)homePage;
-					((MasterAppPageModel)(homePage.GetPageModel())).Init ();
+					homePage.GetPageModel().Init ();
                     SettingsLocal.Default.PageStack.Add("home");
                     currentPageID = "home";
 
                     break;
                 case "surveys":
 
-                    var infoplatformPage = PageModelExtensions.GetPageFromCache<SurveysPageModel>((IBasePageModel)that);
+                    var infoplatformPage = PageModelExtensions.GetPageFromCache<SurveysPageModel>(pageModel);
                     page = (ContentPage)infoplatformPage;
                     // A page taken from the cache that is already on screen is not pushed twice.
                     // In that case the current id and stack also stay unchanged.
@@ -119,7 +119,7 @@ namespace MasterApp
                     {
                         try
                         {
-                            await that.PushPageAsync(infoplatformPage, v => {
+                            await pageModel.PushPageAsync(infoplatformPage, v => {
                                 v.Init (AppResource.Courses);
                                 }, Constants.isAnimated);
 						}
@@ -131,7 +131,7 @@ namespace MasterApp
                     }
 					break;
                 case "surveyPages":
-                    var infoplatformPagePage = PageModelExtensions.GetPageFromCache<SurvPageModel>((IBasePageModel)that);
+                    var infoplatformPagePage = PageModelExtensions.GetPageFromCache<SurvPageModel>(pageModel);
                     page = (ContentPage)infoplatformPagePage;
                     if (infoplatformPagePage != currentPage)
                     {
@@ -147,10 +147,10 @@ namespace MasterApp
 								if ((extra.extraObjects != null) && (extra.extraObjects.Length > 0) && (extra.extraObjects[0].GetType() == typeof(AppURLModel)))
 									urlModel = (AppURLModel)(extra.extraObjects[0]);
 
-								await that.PushPageAsync(infoplatformPagePage, v => { v.Init ((int)(extra.longs[0]), (int)(extra.longs[1]), (int)(extra.longs[2]), urlModel); }, Constants.isAnimated);
+								await pageModel.PushPageAsync(infoplatformPagePage, v => { v.Init ((int)(extra.longs[0]), (int)(extra.longs[1]), (int)(extra.longs[2]), urlModel); }, Constants.isAnimated);
 							}
 							else
-								await that.PushPageAsync(infoplatformPagePage, v => { v.Init(title, (SurveyModel)(extra.extraObjects[0]), false);  }, Constants.isAnimated);
+								await pageModel.PushPageAsync(infoplatformPagePage, v => { v.Init(title, (SurveyModel)(extra.extraObjects[0]), false);  }, Constants.isAnimated);
 						}
 						catch (Exception ex)
 						{}
@@ -160,13 +160,13 @@ namespace MasterApp
 					}
 					break;
                 case "settings":
-                    var settingsPage = PageModelExtensions.GetPageFromCache<SettingsPageModel>((IBasePageModel)that);
+                    var settingsPage = PageModelExtensions.GetPageFromCache<SettingsPageModel>(pageModel);
                     page = (ContentPage)settingsPage;
 					if (settingsPage != currentPage)
 					{
 						try
 						{
-							await that.PushPageAsync (settingsPage, v => { v.Init(AppResource.Settings); }, Constants.isAnimated);
+							await pageModel.PushPageAsync (settingsPage, v => { v.Init(AppResource.Settings); }, Constants.isAnimated);
 						}
 						catch
 						{ }
@@ -179,20 +179,20 @@ namespace MasterApp
 						// Only the language part of the culture name picks the imprint page. For
 						// example, "de-AT" gives "de", and any language other than de or es falls
 						// back to the default imprint.
-						string[] l = CrossMultilingual.Current.CurrentCultureInfo.Name.Split(new char[] { '-' });
-						if (l.Length > 0)
+						string[] cultureParts = CrossMultilingual.Current.CurrentCultureInfo.Name.Split(new char[] { '-' });
+						if (cultureParts.Length > 0)
 						{
-                            string locale = l[0];
+                            string locale = cultureParts[0];
 							switch (locale)
 							{
 								case "de":
-									var imprintPage_dePage = PageModelExtensions.GetPageFromCache<ImprintPage_deModel>((IBasePageModel)that);
+									var imprintPage_dePage = PageModelExtensions.GetPageFromCache<ImprintPage_deModel>(pageModel);
 									page = (ContentPage)imprintPage_dePage;
 									if (imprintPage_dePage != currentPage)
 									{
 										try
 										{
-											await that.PushPageAsync(imprintPage_dePage, v => v.Init(AppResource.DataProtection), Constants.isAnimated);
+											await pageModel.PushPageAsync(imprintPage_dePage, v => v.Init(AppResource.DataProtection), Constants.isAnimated);
 										}
 										catch { }
 										currentPageID = "imprint";
@@ -200,13 +200,13 @@ namespace MasterApp
 									}
                                     break;
 							case "es":
-								var imprintPage_esPage = PageModelExtensions.GetPageFromCache<ImprintPage_esModel>((IBasePageModel)that);
+								var imprintPage_esPage = PageModelExtensions.GetPageFromCache<ImprintPage_esModel>(pageModel);
 								page = (ContentPage)imprintPage_esPage;
 								if (imprintPage_esPage != currentPage)
 								{
 									try
 									{
-										await that.PushPageAsync(imprintPage_esPage, v => { v.Init(AppResource.DataProtection); }, Constants.isAnimated);
+										await pageModel.PushPageAsync(imprintPage_esPage, v => { v.Init(AppResource.DataProtection); }, Constants.isAnimated);
                                     }
 									catch { }
 									currentPageID = "imprint";
@@ -215,13 +215,13 @@ namespace MasterApp
                                 break;
 
 							default:
-								var imprintPage_enPage = PageModelExtensions.GetPageFromCache<ImprintPageModel>((IBasePageModel)that);
+								var imprintPage_enPage = PageModelExtensions.GetPageFromCache<ImprintPageModel>(pageModel);
 								page = (ContentPage)imprintPage_enPage;
 								if (imprintPage_enPage != currentPage)
 								{
 									try
 									{
-										await that.PushPageAsync(imprintPage_enPage, v => { v.Init(AppResource.DataProtection); }, Constants.isAnimated);
+										await pageModel.PushPageAsync(imprintPage_enPage, v => { v.Init(AppResource.DataProtection); }, Constants.isAnimated);
                                     }
 									catch { }
 									currentPageID = "imprint";
@@ -236,11 +236,11 @@ namespace MasterApp
                 case "news":
                     // News is pushed even when it is already the current page, unlike the other
                     // targets.
-                    var newsPagePage = PageModelExtensions.GetPageFromCache<WebViewPageModel>((IBasePageModel)that);
+                    var newsPagePage = PageModelExtensions.GetPageFromCache<WebViewPageModel>(pageModel);
                     page = (ContentPage)newsPagePage;
 					try
 					{
-						await that.PushPageAsync(newsPagePage, v => { v.Init(url: Constants.URL_News, title: "News", useWK: false); }, Constants.isAnimated);
+						await pageModel.PushPageAsync(newsPagePage, v => { v.Init(url: Constants.URL_News, title: "News", useWK: false); }, Constants.isAnimated);
 					}
 					catch
 					{ }
@@ -248,11 +248,11 @@ namespace MasterApp
                     SettingsLocal.Default.PageStack.Add("webview");
 					break;
 				case "feedback":
-					var feedbackPage = PageModelExtensions.GetPageFromCache<WebViewPageModel>((IBasePageModel)that);
+					var feedbackPage = PageModelExtensions.GetPageFromCache<WebViewPageModel>(pageModel);
 					page = (ContentPage)feedbackPage;
 					if (feedbackPage != currentPage)
 					{
-						await that.PushPageAsync(feedbackPage, v => { v.Init(url: Constants.URL_Feedback, title: "Ihre Meinung", useWK: false); }, Constants.isAnimated);
+						await pageModel.PushPageAsync(feedbackPage, v => { v.Init(url: Constants.URL_Feedback, title: "Ihre Meinung", useWK: false); }, Constants.isAnimated);
 					}
 					currentPageID = "webview";
                     SettingsLocal.Default.PageStack.Add("webview");
@@ -303,9 +303,8 @@ namespace MasterApp
 							bool useWK = true;
 							if (extra != null)
 							{
-								MessagingModel mm = (MessagingModel)extra;
-								simpleMode = mm.bools[1];
-								caller = mm.text[0];
+								simpleMode = extra.bools[1];
+								caller = extra.text[0];
 								useWK = false;
 							}
 
@@ -320,13 +319,13 @@ namespace MasterApp
 								}
 							}
 
-							var webViewPage = PageModelExtensions.GetPageFromCache<WebViewPageModel>((IBasePageModel)that);
+							var webViewPage = PageModelExtensions.GetPageFromCache<WebViewPageModel>(pageModel);
 							page = (ContentPage)webViewPage;
 							if (webViewPage != currentPage)
 							{
 								try
 								{
-									await that.PushPageAsync(webViewPage, v => {  v.Init(url, title, simpleMode, caller, removeHeaderFooter, useWK, checkTracking); }, Constants.isAnimated);
+									await pageModel.PushPageAsync(webViewPage, v => {  v.Init(url, title, simpleMode, caller, removeHeaderFooter, useWK, checkTracking); }, Constants.isAnimated);
 								}
 								catch
 								{ }
@@ -345,7 +344,7 @@ namespace MasterApp
 
 			// Connection types are read once, after navigation, and the same snapshot drives both
 			// the slow-network hint and the Wi-Fi check below.
-			IEnumerable<ConnectionType> cts = CrossConnectivity.Current.ConnectionTypes;
+			IEnumerable<ConnectionType> connectionTypes = CrossConnectivity.Current.ConnectionTypes;
 
 			if (!Network.hasConnectivity())
 			{
@@ -361,8 +360,8 @@ namespace MasterApp
 					{
 						if (!SettingsLocal.Default.hideNetworkHintAlert)
 						{
-							bool f = await page.DisplayAlert(AppResource.Network, AppResource.Err_no_internet_for_all_funcions, AppResource.OK, AppResource.Button_Hide_Alert);
-							if (f)
+							bool okPressed = await page.DisplayAlert(AppResource.Network, AppResource.Err_no_internet_for_all_funcions, AppResource.OK, AppResource.Button_Hide_Alert);
+							if (okPressed)
 							{
 								SettingsLocal.Default.networkHintCount = 1;
 								SettingsLocal.Default.hideNetworkHintAlert = false;
@@ -384,7 +383,7 @@ namespace MasterApp
 					SettingsLocal.Default.networkHintCount = 0;
 					// A connection with neither Wi-Fi nor Desktop is treated as possibly slow. The
 					// counter resets to 1 only when the prompt is actually shown.
-					if ( (!cts.Contains(ConnectionType.WiFi)) && (!cts.Contains(ConnectionType.Desktop)) )
+					if ( (!connectionTypes.Contains(ConnectionType.WiFi)) && (!connectionTypes.Contains(ConnectionType.Desktop)) )
 					{
 						if ((SettingsLocal.Default.networkSlowCount > Constants.slowCountGap) || (SettingsLocal.Default.networkSlowCount == 0))
 						{
@@ -404,7 +403,7 @@ namespace MasterApp
 
 			// On Wi-Fi or Desktop, offline mode is always cleared and the slow counter is reset.
 			// The "WLAN back" notice appears only if offline mode had been on.
-			if ((cts.Contains(ConnectionType.WiFi) || cts.Contains(ConnectionType.Desktop)))
+			if ((connectionTypes.Contains(ConnectionType.WiFi) || connectionTypes.Contains(ConnectionType.Desktop)))
 			{
 				if (SettingsLocal.Default.globalOfflineMode)
 				{

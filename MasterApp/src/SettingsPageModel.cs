@@ -93,13 +93,13 @@ namespace MasterApp
                 return;
             }
             bool loginSuccess = false;
-            string oldUser = UserName.Text;
-            string oldPassword = UserPassword.Text;
-            string oldPasswordSurvey = SurveyPassword.Text;
+            string enteredUser = UserName.Text;
+            string enteredPassword = UserPassword.Text;
+            string enteredSurveyPassword = SurveyPassword.Text;
 
             // A changed user name invalidates the stored user ID and the admin and no-logout flags
             // so that they cannot belong to the previous account.
-            if (AppProperties.UserName != oldUser)
+            if (AppProperties.UserName != enteredUser)
             {
                 AppProperties.UserID = ""; //nutzer war nicht eingeloggt oder wird gewechselt
                 AppProperties.UserIsAdmin = false;
@@ -108,9 +108,9 @@ namespace MasterApp
 
             // The entered values are stored before the device check and login, which read them
             // from AppProperties rather than from the entry fields.
-            AppProperties.UserName = oldUser;
-            AppProperties.UserPassword = oldPassword;
-            AppProperties.SurveyPassword = oldPasswordSurvey;
+            AppProperties.UserName = enteredUser;
+            AppProperties.UserPassword = enteredPassword;
+            AppProperties.SurveyPassword = enteredSurveyPassword;
 
             // The device ID is generated only once, while it is still empty; later saves keep it,
             // even when the user changes.
@@ -119,8 +119,8 @@ namespace MasterApp
                 // Ticks divided by 10000 gives milliseconds; for example 637000000000000000 ticks
                 // becomes 63700000000000. Appending it to the user name makes the hashed device ID
                 // differ between installs of the same user.
-                Int64 ticks = DateTime.Now.Ticks / 10000;  //zur erlangung der eindeutigkeit 
-                string hashme = oldUser + ticks.ToString();
+                Int64 ticks = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;  //zur erlangung der eindeutigkeit 
+                string hashme = enteredUser + ticks.ToString();
                 hashme = DependencyService.Get<ISpecific>().getSHA512(hashme);
                 AppProperties.DeviceID = hashme;
             }
@@ -164,16 +164,16 @@ namespace MasterApp
                 AppProperties.UserEmail = "";
                 AppProperties.UserID = "";
                 AppProperties.MainMenuName = Constants.WP_Menu_Name;
-                string hString = AppResource.Login;
+                string alertTitle = AppResource.Login;
                 string messageString = AppResource.Login_failed;
                 if (logout)
                 {
-                    hString = AppResource.Logout;
+                    alertTitle = AppResource.Logout;
                     messageString = AppResource.Logout_success;
                     // The flag is reset here so the next Save is treated as a login again.
                     logout = false;
                 }
-                await page.DisplayAlert(hString, messageString, AppResource.OK);
+                await page.DisplayAlert(alertTitle, messageString, AppResource.OK);
                 AppProperties.UserIsAdmin = false;
                 AppProperties.UserDoesNotLogout = false;
                 SettingsLocal.Default.adminMode = false;

@@ -114,22 +114,22 @@ namespace MasterApp
 
 		private void mainCategory_Picker_Selected(object sender, EventArgs e)
 		{
-			categorySelected ((Picker)sender, 1);
+			categorySelected ((Picker)sender, ConstantsCommon.CategoryType.CATEGORY_MAIN);
 		}
 
 		private void subCategory_Picker_Selected(object sender, EventArgs e)
 		{
-			categorySelected ((Picker)sender, 2);
+			categorySelected ((Picker)sender, ConstantsCommon.CategoryType.CATEGORY_SUB);
 		}
 
 		private void subCategory1_Picker_Selected(object sender, EventArgs e)
 		{
-			categorySelected ((Picker)sender, 3);
+			categorySelected ((Picker)sender, ConstantsCommon.CategoryType.CATEGORY_SUB_1);
 		}
 
 		private void subCategory2_Picker_Selected(object sender, EventArgs e)
 		{
-			categorySelected ((Picker)sender, 4);
+			categorySelected ((Picker)sender, ConstantsCommon.CategoryType.CATEGORY_SUB_2);
 		}
 
 		Picker mainCategory_Picker;
@@ -151,7 +151,7 @@ namespace MasterApp
 		/// lists and a reset selection here, which raises their own SelectedIndexChanged and runs
 		/// this method again for the next level down.
 		/// </summary>
-		void categorySelected(Picker picker, int type)
+		void categorySelected(Picker picker, ConstantsCommon.CategoryType type)
 		{
 			int selectedIndex = picker.SelectedIndex;
 
@@ -162,7 +162,7 @@ namespace MasterApp
 				return;
 			}
 
-			if ((type == 1) == true)
+			if (type == ConstantsCommon.CategoryType.CATEGORY_MAIN)
 			{
 				// On the first run the main category is applied even when unchanged, so the lower
 				// levels get their lists built at least once.
@@ -192,7 +192,7 @@ namespace MasterApp
 					}
 				}
 			}
-			if ((type == 2) == true)
+			if (type == ConstantsCommon.CategoryType.CATEGORY_SUB)
 			{
 				if(SettingsLocal.Default.actualSubCategory != filteredSubCategories[selectedIndex])
 				{
@@ -211,7 +211,7 @@ namespace MasterApp
 					}
 				}
 			}
-			if ((type == 3) == true)
+			if (type == ConstantsCommon.CategoryType.CATEGORY_SUB_1)
 			{
 				if(SettingsLocal.Default.actualSubCategory1 != filteredSubCategories1[selectedIndex])
 				{
@@ -232,7 +232,7 @@ namespace MasterApp
 					}
 				}
 			}
-			if ((type == 4) == true)
+			if (type == ConstantsCommon.CategoryType.CATEGORY_SUB_2)
 			{
 				if(SettingsLocal.Default.actualSubCategory2 != filteredSubCategories2[selectedIndex])
 				{

@@ -349,8 +349,8 @@ namespace MasterApp
         /// </summary>
         public async Task NavCommandExecute(object s)
         {
-            string pageIndex = (string)s;
-            switch (pageIndex)
+            string command = (string)s;
+            switch (command)
             {
                 case "close":
                     break;
