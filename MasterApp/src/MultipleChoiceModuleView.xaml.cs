@@ -61,15 +61,15 @@ public partial class MultipleChoiceModuleView : ContentView
 					valuesSet = rem.value_text.Split('|');
 				}
 
-				int i = 0;
+				int optionCount = 0;
 				foreach (ElementsModel e in model.elements) {
-					i++;
+					optionCount++;
 				}
 				// One [element id, selected flag] pair per option, in the same order as
 				// model.elements; the tap handler indexes this array by position.
-				int[][] intValuesMC = new int[i][];
+				int[][] intValuesMC = new int[optionCount][];
 
-				int g = 0;
+				int optionIndex = 0;
 				foreach(ElementsModel em in model.elements) {
 					try {
 						bool contains = false;
@@ -90,37 +90,37 @@ public partial class MultipleChoiceModuleView : ContentView
 						l.VerticalTextAlignment = TextAlignment.Center;
 						l.Margin = new Thickness(0);
 
-						StackLayout nsl = new StackLayout ();
-						nsl.Padding = new Thickness (2);
-						nsl.Children.Add(l);
-						nsl.BackgroundColor = Constants.colorDeselected;
+						StackLayout optionRow = new StackLayout ();
+						optionRow.Padding = new Thickness (2);
+						optionRow.Children.Add(l);
+						optionRow.BackgroundColor = Constants.colorDeselected;
 
 						if(contains) {
-							nsl.BackgroundColor = Constants.colorSelected;
-							intValuesMC [g] = new int[]{ em.id,1};
+							optionRow.BackgroundColor = Constants.colorSelected;
+							intValuesMC [optionIndex] = new int[]{ em.id,1};
 						} else {
-							nsl.BackgroundColor = Constants.colorDeselected;
-							intValuesMC [g] = new int[]{ em.id,0};						
+							optionRow.BackgroundColor = Constants.colorDeselected;
+							intValuesMC [optionIndex] = new int[]{ em.id,0};						
 						}
 
 						TapGestureRecognizer tgr = new TapGestureRecognizer ();
 						// The file is reloaded on every tap, so the toggle works against the saved
 						// state rather than the state captured when the view was built.
 						tgr.Tapped += (object s, EventArgs e) => {
-							StackLayout nnsl = (StackLayout) s;
-							if(nnsl.BackgroundColor == Constants.colorSelected) {
-								nnsl.BackgroundColor = Constants.colorDeselected;
+							StackLayout tappedRow = (StackLayout) s;
+							if(tappedRow.BackgroundColor == Constants.colorSelected) {
+								tappedRow.BackgroundColor = Constants.colorDeselected;
 							} else {
-								nnsl.BackgroundColor = Constants.colorSelected;
+								tappedRow.BackgroundColor = Constants.colorSelected;
 							}
 
 							// The enumerator ends on the last child, which is the single option
 							// label added below.
-							IEnumerator enumerator = ((IEnumerable<View>)nnsl.Children).GetEnumerator();
-							Label ll = new Label();
+							IEnumerator enumerator = tappedRow.Children.GetEnumerator();
+							Label tappedLabel = new Label();
 							while (enumerator.MoveNext())
 							{
-								ll = (Label)enumerator.Current;                                                
+								tappedLabel = (Label)enumerator.Current;                                                
 							}
 
 							bool isNew = false;
@@ -145,16 +145,16 @@ public partial class MultipleChoiceModuleView : ContentView
 								valuesSet = rem.value_text.Split('|');
 							}
 
-							bool setIsChanged = false;
+							bool optionAdded = false;
 							if (valuesSet != null && valuesSetEid != null) {
-								if (Array.IndexOf (valuesSet, ll.Text) > -1) {
+								if (Array.IndexOf (valuesSet, tappedLabel.Text) > -1) {
 									//Remove element
 									string[] newValuesSet = new string[valuesSet.Length - 1];
 									string[] newValuesSetEid = new string[valuesSet.Length - 1];
 									int j = 0; //position new array
 									int k = 0; //position old array
 									foreach (string s1 in valuesSet) {
-										if (s1 != ll.Text) {
+										if (s1 != tappedLabel.Text) {
 											newValuesSet [j] = s1;
 											// value can hold fewer entries than value_text; a
 											// missing id is written as "0". Example: texts "A|B|C"
@@ -167,7 +167,7 @@ public partial class MultipleChoiceModuleView : ContentView
 									}
 									valuesSet = newValuesSet;
 									valuesSetEid = newValuesSetEid;
-									setIsChanged = false;
+									optionAdded = false;
 								} else {
 									//Add element
 									string[] newValuesSet = new string[valuesSet.Length + 1];
@@ -180,12 +180,12 @@ public partial class MultipleChoiceModuleView : ContentView
 										newValuesSetEid [j] = valuesSetEid [j];
 										j++;
 									}
-									newValuesSet [j] = ll.Text;
+									newValuesSet [j] = tappedLabel.Text;
 									valuesSet = newValuesSet;
 
 									int foundId = -1;
 									foreach (ElementsModel em1 in model.elements) {
-										if (em1.text.Replace('|', ':') == ll.Text) {
+										if (em1.text.Replace('|', ':') == tappedLabel.Text) {
 											foundId = em1.id;
 										}
 									}
@@ -193,12 +193,12 @@ public partial class MultipleChoiceModuleView : ContentView
 
 									valuesSetEid = newValuesSetEid;
 
-									setIsChanged = true;
+									optionAdded = true;
 								}
 							} else {
-								valuesSet = new string[] {ll.Text};
-								valuesSetEid = new string[] {model.elements.Find(em1 => em1.text.Replace('|', ':') == ll.Text).id.ToString()};
-								setIsChanged = true;
+								valuesSet = new string[] {tappedLabel.Text};
+								valuesSetEid = new string[] {model.elements.Find(em1 => em1.text.Replace('|', ':') == tappedLabel.Text).id.ToString()};
+								optionAdded = true;
 							}
 
 							rem.value_text = String.Join ("|", valuesSet);
@@ -206,22 +206,22 @@ public partial class MultipleChoiceModuleView : ContentView
 							rem.mid = model.id;
 
 							//Select right position
-							IEnumerator enumerator3 = model.elements.GetEnumerator();
-							// If no option text matches, g3 ends equal to the element count and
-							// the next line throws.
-							int g3 = 0;
-							while (enumerator3.MoveNext())
+							IEnumerator elementEnumerator = model.elements.GetEnumerator();
+							// If no option text matches, tappedIndex ends equal to the element count
+							// and the next line throws.
+							int tappedIndex = 0;
+							while (elementEnumerator.MoveNext())
 							{
-								if (((ElementsModel)enumerator3.Current).text.Replace('|',':') == ll.Text) {
+								if (((ElementsModel)elementEnumerator.Current).text.Replace('|',':') == tappedLabel.Text) {
 									break;
 								}
-								g3++;
+								tappedIndex++;
 							}
 							// Only the tapped option's flag changes; the other flags keep the
 							// state from when the view was built.
-							intValuesMC [g3][1] = 0;
-							if (setIsChanged || isNew) {
-								intValuesMC [g3] [1] = 1;
+							intValuesMC [tappedIndex][1] = 0;
+							if (optionAdded || isNew) {
+								intValuesMC [tappedIndex] [1] = 1;
 							}
 							rem.valuesMC = intValuesMC;
 
@@ -233,16 +233,16 @@ public partial class MultipleChoiceModuleView : ContentView
 
 							MessagingCenter.Send<object, string> (this, "CheckPagesCompleted", "");
 						};
-						nsl.GestureRecognizers.Add (tgr);
+						optionRow.GestureRecognizers.Add (tgr);
 
-						elementsList.Children.Add (nsl);
+						elementsList.Children.Add (optionRow);
 
 						//Add line
 						elementsList.Children.Add (new HRTable (1, Color.White));
 					} catch(Exception e) {
 						System.Diagnostics.Debug.WriteLine (e.Message);
 					}
-					g++;
+					optionIndex++;
                 }
             }
             catch (Exception e)

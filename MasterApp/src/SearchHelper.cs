@@ -66,7 +66,7 @@ namespace MasterApp
                 return new List<ModuleModel>();
             }
 
-            List<ModuleModel> tmp = new List<ModuleModel>();
+            List<ModuleModel> matches = new List<ModuleModel>();
 
             foreach (ModuleModel m in searchModels)
             {
@@ -80,12 +80,12 @@ namespace MasterApp
 
                 switch (searchHaystack)
                 {
-                    case 0: // keywords + title
+                    case (int)SearchHaystack.KEYWORDSTITLE:
                         keys.Add(m.title);
                         break;
-                    case 1: // keywords
+                    case (int)SearchHaystack.KEYWORDS:
                         break;
-                    case 2: // title
+                    case (int)SearchHaystack.TITLE:
                         keys.Clear();
                         keys.Add(m.title);
                         break;
@@ -96,50 +96,50 @@ namespace MasterApp
                 {
                     // Skips the remaining terms once the module is already in the result, which
                     // keeps each module in the list only once.
-                    if (!tmp.Contains(m))
+                    if (!matches.Contains(m))
                     {
                         switch (searchMode)
                         {
-                            case 0: // contains
+                            case (int)SearchMode.CONTAINS:
 
                                 // keywords
-                                if (searchHaystack == 1 || searchHaystack == 0)
+                                if (searchHaystack == (int)SearchHaystack.KEYWORDS || searchHaystack == (int)SearchHaystack.KEYWORDSTITLE)
                                 {
                                     // The break leaves only the mode switch, not the term loop;
                                     // the Contains check above stops further additions.
                                     if (s.ToLower().Contains(text.ToLower()))
                                     {
-                                        tmp.Add(m);
+                                        matches.Add(m);
                                         break;
                                     }
                                 }
 
                                 // title
-                                if (!tmp.Contains(m) && (searchHaystack == 0 || searchHaystack == 2))
+                                if (!matches.Contains(m) && (searchHaystack == (int)SearchHaystack.KEYWORDSTITLE || searchHaystack == (int)SearchHaystack.TITLE))
                                     if (m.title.ToLower().Contains(text.ToLower()))
-                                        tmp.Add(m);
+                                        matches.Add(m);
 
                                 break;
 
-                            case 1: // startswith
+                            case (int)SearchMode.STARTSWITH:
 
                                 // keywords
-                                if (searchHaystack == 1 || searchHaystack == 0)
+                                if (searchHaystack == (int)SearchHaystack.KEYWORDS || searchHaystack == (int)SearchHaystack.KEYWORDSTITLE)
                                 {
                                     if (s.ToLower().StartsWith(text.ToLower()))
                                     {
-                                        tmp.Add(m);
+                                        matches.Add(m);
                                         break;
                                     }
                                 }
 
                                 // title
-                                if (!tmp.Contains(m))
+                                if (!matches.Contains(m))
                                 {
-                                    if (searchHaystack == 0 || searchHaystack == 2)
+                                    if (searchHaystack == (int)SearchHaystack.KEYWORDSTITLE || searchHaystack == (int)SearchHaystack.TITLE)
                                     {
                                         if (m.title.ToLower().StartsWith(text.ToLower()))
-                                            tmp.Add(m);
+                                            matches.Add(m);
                                     }
                                 }
 
@@ -151,7 +151,7 @@ namespace MasterApp
                 }
             }
 
-            return tmp;
+            return matches;
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace MasterApp
             foreach (ModuleModel m in searchModels)
             {
 
-                if (searchHaystack == 1 || searchHaystack == 0)
+                if (searchHaystack == (int)SearchHaystack.KEYWORDS || searchHaystack == (int)SearchHaystack.KEYWORDSTITLE)
                 {
                     foreach (string s in m.extra.getKeyWordsArray()) // keywords
                     {
@@ -175,7 +175,7 @@ namespace MasterApp
                     }
                 }
 
-                if (searchHaystack == 0 || searchHaystack == 2)
+                if (searchHaystack == (int)SearchHaystack.KEYWORDSTITLE || searchHaystack == (int)SearchHaystack.TITLE)
                 {
                     if (!keywords.Contains(m.title)) // title
                         keywords.Add(m.title);

@@ -71,32 +71,32 @@ namespace MasterApp
 
             // Reloads the file rather than reusing the constructor's copy, so answers saved by
             // other modules since then are kept.
-            ResultModel cModel = fh.loadResultFromFile(model.sid);
-            if (cModel == null)
+            ResultModel rm = fh.loadResultFromFile(model.sid);
+            if (rm == null)
             {
-                cModel = new ResultModel { sid = model.sid };
+                rm = new ResultModel { sid = model.sid };
             }
 
-            ResultElementModel rem = fh.getResultModelWithMID(model.id, cModel.result);
+            ResultElementModel rem = fh.getResultModelWithMID(model.id, rm.result);
 
-            bool newModel = false;
+            bool isNew = false;
 
             // The first save for this module id appends a new element; later saves overwrite it.
             if (rem == null)
             {
-                newModel = true;
+                isNew = true;
                 rem = new ResultElementModel();
             }
 
             rem.value = newResult;
             rem.mid = model.id;
 
-            if (newModel)
+            if (isNew)
             {
-                cModel.result.Add(rem);
+                rm.result.Add(rem);
             }
 
-            fh.saveResultToFile(cModel, model.sid);
+            fh.saveResultToFile(rm, model.sid);
 
             // Sent after writing so page completion is re-checked against the saved answer.
             MessagingCenter.Send<object, string>(this, "CheckPagesCompleted", "");

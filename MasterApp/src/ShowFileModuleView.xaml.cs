@@ -118,22 +118,22 @@ namespace MasterApp
 			var icon = "png_128.png";
 			switch (mimetype)
 			{
-				case "image/jpeg":
+				case MIME_TYPES.IMAGE_JPG:
 					icon = "png_128.png";
 					break;
-				case "application/pdf":
+				case MIME_TYPES.PDF:
 					icon = "pdf_128.png";
 					break;
-				case "video/mp4":
+				case MIME_TYPES.VIDEO:
 					icon = "mp4_128.png";
 					break;
-				case "application/msword":
+				case MIME_TYPES.WORD:
 					icon = "doc_128.png";
 					break;
-				case "application/vnd.ms-excel":
+				case MIME_TYPES.EXCEL:
 					icon = "xls_128.png";
 					break;
-				case "application/zip":
+				case MIME_TYPES.ZIP:
 					icon = "xml_128.png";
 					break;
 
@@ -141,7 +141,7 @@ namespace MasterApp
 
             file_icon.Source = icon;
 
-            if (model.extra.preview_image != null && fh.getMimeType(model.extra.preview_image) == "image/jpeg")
+            if (model.extra.preview_image != null && fh.getMimeType(model.extra.preview_image) == MIME_TYPES.IMAGE_JPG)
             {
                 image.Source = model.extra.preview_image;
                 image.IsVisible = true;
@@ -241,8 +241,6 @@ namespace MasterApp
             {
                 path = DependencyService.Get<ISpecific>().copyFileToExternalStorage(model.elements[0].localUrl,fh.getFileName(model));
             }    
-            var plain_path = path;
-
             if (Device.Idiom == TargetIdiom.Tablet && Device.RuntimePlatform == Device.iOS)
             {
                 DependencyService.Get<IDocumentViewer>().ShowShare(model.title, "", path);
@@ -252,7 +250,7 @@ namespace MasterApp
 
                 ShareFileRequest sfr = new ShareFileRequest();
 		        sfr.Title = model.title;
-		        sfr.File = new ShareFile(plain_path);
+		        sfr.File = new ShareFile(path);
                 await Share.RequestAsync(sfr);
             }
 		}
@@ -345,17 +343,14 @@ namespace MasterApp
                     if (external == true)
                     {
 
-                        var plainPath = "";
-                        plainPath = "file://" + plainPath;
-                        plainPath = model.extra.html_url;
-                        CrossShare.Current.OpenBrowser(plainPath);
+                        CrossShare.Current.OpenBrowser(model.extra.html_url);
                     }
                     else
                         nc.TapCommandExecute("webview", path, model.title, new MessagingModel { bools = new bool[] { false, true }, text = new string[] { "module" } });
                 }
                 else
                 {
-                    if (mimetype == "application/pdf")
+                    if (mimetype == MIME_TYPES.PDF)
                     {
                         MessagingModel mm = new MessagingModel();
                         mm.text = new string[] { model.elements[0].localUrl };
@@ -372,13 +367,10 @@ namespace MasterApp
 
                         // On Android, JPEG images are shown in the in-app web view by their file
                         // URL rather than through the document viewer.
-                        if (mimetype == "image/jpeg" && Device.RuntimePlatform == Device.Android)
+                        if (mimetype == MIME_TYPES.IMAGE_JPG && Device.RuntimePlatform == Device.Android)
                         { 
 
-                            var plainPath = "";
-                            plainPath = "file://" + plainPath;
-
-                            plainPath += model.elements[0].localUrl;
+                            var plainPath = "file://" + model.elements[0].localUrl;
 
 
                             nc.TapCommandExecute("webview", plainPath, model.title, new MessagingModel { bools = new bool[] { false, true }, text = new string[] { "module" } });
@@ -387,9 +379,7 @@ namespace MasterApp
                         else
                         {
                             IDocumentViewer dv = DependencyService.Get<IDocumentViewer>();
-                            string filename = model.elements[0].localUrl;
-
-                            dv.ShowDocumentFile(filename, fh.getMimeType(model.elements[0].filename));
+                            dv.ShowDocumentFile(model.elements[0].localUrl, fh.getMimeType(model.elements[0].filename));
                         }
                     }
                 }
@@ -439,11 +429,11 @@ namespace MasterApp
 				if (model.extra.transfer_kind == 1 || model.extra.transfer_kind == 12)
 				{
 					
-						if (Device.RuntimePlatform == Device.iOS && mimetype != "video/mp4" && mimetype != "application/zip")
+						if (Device.RuntimePlatform == Device.iOS && mimetype != MIME_TYPES.VIDEO && mimetype != MIME_TYPES.ZIP)
 						{
 						optionalButtons.Add(AppResource.Print);
 						}
-						else if (mimetype == "application/pdf")
+						else if (mimetype == MIME_TYPES.PDF)
 						{
 							optionalButtons.Add(AppResource.Print);
 						}
@@ -559,7 +549,7 @@ namespace MasterApp
 					MessagingCenter.Send<object, MessagingModel>(this, "DisplayOverlay", new MessagingModel(new bool[] { false, true }, new string[] { "1/1" }, new long[] { }, new double[] { }));
 				}
 
-				if (mimetype == "application/zip")
+				if (mimetype == MIME_TYPES.ZIP)
 				{
 					var path = DependencyService.Get<ISpecific>().GetLocalDirectoryPath("html");
 					
@@ -600,7 +590,7 @@ namespace MasterApp
 				{
 					statusImage.Source = "downloaded.png";
 					progressbar.IsVisible = false;
-					if (mimetype == "image/jpeg")
+					if (mimetype == MIME_TYPES.IMAGE_JPG)
 					{
 						loadImage();
 					}
@@ -682,8 +672,8 @@ namespace MasterApp
             // once, so any server timestamp above zero counts as newer.
             if (!surveyProps.ContainsKey(model.id))
             {
-                ModuleProps op = new ModuleProps { updatedTimestamp = 0, viewed = false};
-                surveyProps.Add(model.id, op);
+                ModuleProps defaultProps = new ModuleProps { updatedTimestamp = 0, viewed = false};
+                surveyProps.Add(model.id, defaultProps);
                 fh.SaveModulePropsToFile(surveyProps, model.sid);
                 fh.LoadModulePropsFromFile(model.sid);
                 surveyProps.TryGetValue(model.id, out moduleProps);

@@ -94,8 +94,7 @@ namespace MasterApp
                 // if the file exists, we open it
                 if (exists)
                 {
-                    string path = model.elements [0].localUrl;
-                    DependencyService.Get<IDocumentViewer>().ShowDocumentFile(path, fh.getMimeType(model.elements[0].filename));
+                    DependencyService.Get<IDocumentViewer>().ShowDocumentFile(model.elements[0].localUrl, fh.getMimeType(model.elements[0].filename));
                 }
                 else
                 {

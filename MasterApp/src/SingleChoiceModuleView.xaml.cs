@@ -42,7 +42,6 @@ namespace MasterApp
         }
         public async void ReloadData()
         {
-            var ps = this;
             var rm = fh.loadResultFromFile(model.sid);
             if (rm == null)
             {
@@ -65,7 +64,7 @@ namespace MasterApp
                     {
                         isSelected = true;
                     }
-                    var Label = new Label() { Text = e.text, HorizontalOptions = LayoutOptions.FillAndExpand, TextColor = Color.White, HeightRequest = 50, VerticalTextAlignment = TextAlignment.Center, Margin = new Thickness() };
+                    var optionLabel = new Label() { Text = e.text, HorizontalOptions = LayoutOptions.FillAndExpand, TextColor = Color.White, HeightRequest = 50, VerticalTextAlignment = TextAlignment.Center, Margin = new Thickness() };
                     var stack = new StackLayout() { Padding = new Thickness(2)};
                     if (isSelected)
                     {
@@ -75,7 +74,7 @@ namespace MasterApp
                     {
                         stack.BackgroundColor = Constants.colorDeselected;
                     }
-                    stack.Children.Add(Label);
+                    stack.Children.Add(optionLabel);
                     var stackTGR = new TapGestureRecognizer();
                     stackTGR.Tapped += (s, arg) => {
                         // The state must be read before the loop below resets every row's colour.

@@ -46,19 +46,19 @@ namespace MasterApp
             switchToggle.Toggled += switcher_Toggled;
 
 
-            ResultModel todoResult = fh.loadResultFromFile(model.sid);
+            ResultModel rm = fh.loadResultFromFile(model.sid);
 
             ResultElementModel resultElement = null;
 
 
-            if (todoResult == null)
+            if (rm == null)
             {
-                todoResult = new ResultModel();
+                rm = new ResultModel();
                 resultElement = new ResultElementModel();
 
             } else
             {
-                resultElement = fh.getResultModelWithMID(model.id, todoResult.result);
+                resultElement = fh.getResultModelWithMID(model.id, rm.result);
 
             }
 
@@ -84,12 +84,12 @@ namespace MasterApp
         {
             // Reloads the file on every toggle so answers saved by other modules of the same
             // survey are kept.
-            ResultModel todoResult = fh.loadResultFromFile(model.sid);
-            if (todoResult == null)
+            ResultModel rm = fh.loadResultFromFile(model.sid);
+            if (rm == null)
             {
-                todoResult = new ResultModel { sid = model.sid };
+                rm = new ResultModel { sid = model.sid };
             }
-            ResultElementModel resultElement = fh.getResultModelWithMID(model.id, todoResult.result);
+            ResultElementModel resultElement = fh.getResultModelWithMID(model.id, rm.result);
 
             bool isNew = false;
 
@@ -112,10 +112,10 @@ namespace MasterApp
             // An existing element was changed in place, so only a new one is appended.
             if (isNew)
             {
-                todoResult.result.Add(resultElement);
+                rm.result.Add(resultElement);
             }
 
-            fh.saveResultToFile(todoResult, model.sid);
+            fh.saveResultToFile(rm, model.sid);
         }
 
 

@@ -318,7 +318,7 @@ namespace MasterApp
             // placeholder starts the camera instead.
             if ((string)uri != "Platzhalter.png")
             {
-                DependencyService.Get<IDocumentViewer>().ShowDocumentFile(uri, "image/jpeg");
+                DependencyService.Get<IDocumentViewer>().ShowDocumentFile(uri, MIME_TYPES.IMAGE_JPG);
             }
             else
             {

@@ -333,7 +333,7 @@ namespace MasterApp
 			// file.
 			if (file != "" && file != "Platzhalter.png")
 			{
-				DependencyService.Get<IDocumentViewer>().ShowDocumentFile(file, "video/mp4");
+				DependencyService.Get<IDocumentViewer>().ShowDocumentFile(file, MIME_TYPES.VIDEO);
 			}
 			else
 			{
