@@ -28,7 +28,7 @@ namespace MasterApp
         /// <summary>
         /// Returns one combined size for every URL in the list.
         /// </summary>
-        long getRemoteFileSizes(List<string> l);
+        long getRemoteFileSizes(List<string> uris);
 
         void registerPush(bool force);
     }

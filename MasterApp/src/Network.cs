@@ -202,13 +202,13 @@ namespace MasterApp
             return client != null && client.IsConnected;
         }
 
-        public long getRemoteFileSizes(List<string> l)
+        public long getRemoteFileSizes(List<string> uris)
         {
             return Task.Run(async () =>
             {
                 AsyncFtpClient ftp = await connect(CancellationToken.None);
                 long total = 0;
-                foreach (string uri in l)
+                foreach (string uri in uris)
                 {
                     total += Math.Max(0, await ftp.GetFileSize(getFTPPath(uri)));
                 }

@@ -21,9 +21,9 @@ namespace MasterApp.Pages
         public void Init(string title)
         {
             this.page = (ContentPage)this.GetCurrentPage();
-            Label l = this.page.FindByName<Label>("title");
+            Label caption = this.page.FindByName<Label>("title");
             this.navBar = this.page.FindByName<NavigationBarView>("navBar");
-            l.Text = title;
+            caption.Text = title;
             // Lays out the bar using the main page's current width.
             this.navBar.setLayout(Application.Current.MainPage.Width);
         }

@@ -24,10 +24,10 @@ namespace MasterApp.Pages
             // Init requires the page model to already be bound to its page; the page must define
             // elements named "title" and "navBar", and FindByName returns null otherwise.
             page = (ContentPage)this.GetCurrentPage();
-            var MyLabel = page.FindByName<Label>("title");
+            var caption = page.FindByName<Label>("title");
             navBar = page.FindByName<NavigationBarView>("navBar");
 
-            MyLabel.Text = title;
+            caption.Text = title;
             // Uses the main page width, so call Init after layout has assigned it.
             navBar.setLayout((Application.Current.MainPage.Width));
         }

@@ -58,10 +58,10 @@ namespace MasterApp.Pages.Views
             {
                 // This one meta_name opens the survey screen instead of a web page.
                 if(navItem.meta_name=="nachweis_1")
-                    (SettingsLocal.Default.NavigationControl as NavigationControl)
+                    SettingsLocal.Default.NavigationControl
                     .TapCommandExecute("survey_2");
                 else                
-                    (SettingsLocal.Default.NavigationControl as NavigationControl)
+                    SettingsLocal.Default.NavigationControl
                    .TapCommandExecute("webview", navItem.url, navItem.title, null,0,navItem.show_header_footer,navItem.open_new_window);
             }
 

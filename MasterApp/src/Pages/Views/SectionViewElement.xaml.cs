@@ -30,13 +30,11 @@ namespace MasterApp.Pages.Views
         public void sectionClicked(object sender, EventArgs e)
         {
             //Click on section
-            MessagingModel mm;
             // Receivers read strings as title then text, and the single long as the section ID;
             // the bool and double arrays stay empty.
-            mm = new MessagingModel(new bool[0], new string[] { section.Title, section.Text }, new long[] { section.SectionID }, new double[0]);
             // Subscribers must match the "SectionClicked" key and the object/MessagingModel type
             // pair exactly, or they never receive it.
-            MessagingCenter.Send<object, MessagingModel>(this, "SectionClicked", mm);
+            MessagingCenter.Send<object, MessagingModel>(this, "SectionClicked", new MessagingModel(new bool[0], new string[] { section.Title, section.Text }, new long[] { section.SectionID }, new double[0]));
 
         }
 

@@ -52,7 +52,7 @@ namespace MasterApp.Pages.Views
 
             // The local time is compared directly with timing_start_date plus the offset, so both
             // need the same time basis.
-            DateTime dateUTC = DateTime.Now;
+            DateTime now = DateTime.Now;
 
             int prevLocks;
 
@@ -70,7 +70,7 @@ namespace MasterApp.Pages.Views
                     DateTime d = survey.timing_start_date.AddMinutes(prevLocks);
                     // The check is strictly later than the unlock time, so a section at exactly
                     // its unlock minute stays hidden.
-                    if (dateUTC > d || !areTimingsUsed)
+                    if (now > d || !areTimingsUsed)
                     {
                         SectionViewElement el = new SectionViewElement(sections[i]);
                         sectionsContent.Children.Add(el);
